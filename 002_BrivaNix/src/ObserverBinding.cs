@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.InteropServices;
+using BrivaNix;
+
+/// <summary>
+/// Native calls take the observer handle held in _object.
+/// </summary>
+internal sealed class ObserverBinding : SharedObject
+{
+    [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
+    private static extern int GraphicObserver_RegisterCallback(IntPtr observer, string id, IntPtr callback);
+
+    [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
+    private static extern int GraphicObserver_UnregisterCallback(IntPtr observer, string id);
+
+    public delegate void ObservableCallback(BrivaNix.ObservableProperty type);
+
+    /// <summary>
+    /// The Guid becomes the identifier string, so passing the same Guid to Unsubscribe reaches the
+    /// same registration.
+    /// </summary>
+    public void Subscribe(System.Guid id, ObservableCallback callback)
+    {
+        // The delegate is passed to native code as a function pointer.
+        GraphicObserver_RegisterCallback(this._object, id.ToString(),
+            Marshal.GetFunctionPointerForDelegate(callback));
+    }
+
+    public void Unsubscribe(System.Guid id)
+    {
+        GraphicObserver_UnregisterCallback(this._object, id.ToString());
+    }
+}
