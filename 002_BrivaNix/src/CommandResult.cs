@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using FENVOTRO.Logging;
 using FENVOTRO.Util.Primitives;
 using OpenTK;
 

@@ -1,4 +1,3 @@
-using FENVOTRO.Logging;
 using FENVOTRO.Util;
 
 namespace BrivaNix

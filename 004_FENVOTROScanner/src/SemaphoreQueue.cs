@@ -60,7 +60,7 @@ namespace FENVOTRO.Scanner
 			{
 				// Releasing past maxCount is logged and swallowed, so extra releases never throw
 				// to the caller.
-				Logger.LogAndReport(ex, LogLevel.ERROR);
+				Logger.LogAndReport(ex, LogLevel.Error);
 			}
 		}
 

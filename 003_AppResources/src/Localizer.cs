@@ -1,0 +1,20 @@
+using FENVOTRO.Util;
+
+namespace App.Resources
+{
+    /// <summary>
+    /// The app's hidden strings, handed on to EmbeddedResources; nothing is decoded here.
+    /// </summary>
+    public static class Localizer
+    {
+        public static string lc(int id)
+        {
+            return EmbeddedResources.GetString(id);
+        }
+
+        public static string GetString(int id)
+        {
+            return EmbeddedResources.GetString(id);
+        }
+    }
+}
