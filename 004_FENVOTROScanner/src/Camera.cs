@@ -259,7 +259,7 @@ namespace FENVOTRO.Scanner
                             // The mode is chosen only with the LibUsbDk driver and only at exactly
                             // 1280x960 at 30 fps. If no capability matches, the loop ends without
                             // configuring anything and no error is raised.
-                            if (driver == CameraDriver.LibUsbDk && _capabilities[episode].Width == 1280 && _capabilities[episode].Height == 960 && _capabilities[episode].AvgFrameRate() == 30)
+                            if (driver == CameraDriver.Logitech && _capabilities[episode].Width == 1280 && _capabilities[episode].Height == 960 && _capabilities[episode].AvgFrameRate() == 30)
                             {
                                 _width = 1280;
                                 _height = 960;
@@ -270,6 +270,7 @@ namespace FENVOTRO.Scanner
                                 // The format is set first so the ranges read next, and the
                                 // defaults applied after them, belong to the selected mode.
                                 SetCapabilities(episode);
+                                SetupGraph();
                                 SetupWithCurrentCapabilities();
                                 ApplyDefaultsToSettingsIfSupportedAndNotNone();
                                 if (Thread.CurrentThread.Name == null)
@@ -875,6 +876,22 @@ namespace FENVOTRO.Scanner
             // Mode 1 makes the grabber call BufferCB rather than SampleCB.
             DsError.ThrowExceptionForHR(_sampleGrabber.SetCallback(this, 1));
                         
+        }
+        /// <summary>
+        /// Builds the graph: the bound device's capture pin feeds a sample grabber that hands each
+        /// frame to BufferCB, then the graph runs.
+        /// </summary>
+        void SetupGraph()
+        {
+            _graphBuilder = (IGraphBuilder)new FilterGraph();
+            _sampleGrabber = (ISampleGrabber)new SampleGrabber();
+            IBaseFilter grabberFilter = (IBaseFilter)_sampleGrabber;
+            DsError.ThrowExceptionForHR(_graphBuilder.AddFilter((IBaseFilter)_videoInputObject, "Video Capture"));
+            DsError.ThrowExceptionForHR(_graphBuilder.AddFilter(grabberFilter, "Sample Grabber"));
+            SetMediaTypes();
+            DsError.ThrowExceptionForHR(_graphBuilder.Connect(_pinStillImage, DsFindPin.ByDirection(grabberFilter, PinDirection.Input, 0)));
+            InitializeBitmapStuff();
+            DsError.ThrowExceptionForHR(((IMediaControl)_graphBuilder).Run());
         }
         void InitializeBitmapStuff()
         {
