@@ -203,7 +203,7 @@ namespace FENVOTRO.Scanner
 			cameraOriginRelativeToBed -= this.BedOrigin;
 			
 			//Compensate for bed rotation
-			Matrix4 bedRotationMatrix = Matrix4.CreateFromAxisAngle(BedNormal, (float)bedRotation.Radians);
+			Matrix3 bedRotationMatrix = Matrix3.CreateFromAxisAngle(BedNormal, (float)bedRotation.Radians);
 			cameraOriginRelativeToBed = Vector3.Transform(cameraOriginRelativeToBed, bedRotationMatrix);
 			cameraNormalRelativeToBed = Vector3.Transform(cameraNormalRelativeToBed, bedRotationMatrix);
 			cameraUpRelativeToBed = Vector3.Transform(cameraUpRelativeToBed, bedRotationMatrix);
@@ -213,7 +213,7 @@ namespace FENVOTRO.Scanner
 			// The axis is the cross of BedNormal with +Y, so when BedNormal is already +Y the axis
 			// is zero and the angle is zero. Dot with UnitY equals the cosine only if BedNormal
 			// has unit length; values outside [-1, 1] make Acos return NaN.
-			Matrix4 bedNormalizeRotation = Matrix4.CreateFromAxisAngle(Vector3.Cross(BedNormal, Vector3.UnitY), rotationAngle);
+			Matrix3 bedNormalizeRotation = Matrix3.CreateFromAxisAngle(Vector3.Cross(BedNormal, Vector3.UnitY), rotationAngle);
 			cameraOriginRelativeToBed = Vector3.Transform(cameraOriginRelativeToBed, bedNormalizeRotation);
 			cameraNormalRelativeToBed = Vector3.Transform(cameraNormalRelativeToBed, bedNormalizeRotation);
 			cameraUpRelativeToBed = Vector3.Transform(cameraUpRelativeToBed, bedNormalizeRotation);
