@@ -256,7 +256,7 @@ namespace FENVOTRO.Scanner
                         // get default pixel format
                         for (int episode = 0; episode < _capabilities.Count; episode++)
                         {
-                            // The mode is chosen only with the LibUsbDk driver and only at exactly
+                            // The mode is chosen only with the Logitech driver and only at exactly
                             // 1280x960 at 30 fps. If no capability matches, the loop ends without
                             // configuring anything and no error is raised.
                             if (driver == CameraDriver.Logitech && _capabilities[episode].Width == 1280 && _capabilities[episode].Height == 960 && _capabilities[episode].AvgFrameRate() == 30)
