@@ -271,9 +271,9 @@ namespace BrivaNix
       // x=400 on an 800-wide screen gives 0.
       float clickX = -1f + (x / screenW) * 2f;
       float clickY = -1f + ((screenH - y) / screenH) * 2f;
-      Vector3 mouseRayStart = Vector3.Transform(new Vector3(clickX, clickY, 0), _invProjMat);
+      Vector3 mouseRayStart = Vector3.TransformPosition(new Vector3(clickX, clickY, 0), _invProjMat);
       Vector3 mouseRayEnd = mouseRayStart;
-      mouseRayEnd = Vector3.Transform(mouseRayEnd, _invViewMat);
+      mouseRayEnd = Vector3.TransformPosition(mouseRayEnd, _invViewMat);
       mouseRayEnd -= _cameraPos;
       mouseRayEnd.Normalize();
 

@@ -14,6 +14,8 @@ namespace BrivaNix
 
     private bool _disposed;
 
+    internal CommandResult(IntPtr result) : base(result) { }
+
     public BrivaNixCommandReturnCode Code
     {
       get
@@ -83,6 +85,8 @@ namespace BrivaNix
   public class CommandResultWithUIValues : CommandResult
   {
     #region C# Wrapper
+
+    internal CommandResultWithUIValues(IntPtr result) : base(result) { }
 
     public float AutoClean => CommandResultWithUIValues_AutoClean(_object);
     public float CropTop => CommandResultWithUIValues_CropTop(_object);

@@ -307,14 +307,14 @@ namespace BrivaNix
 
             // Invoke blocks the native calling thread until the handlers have run on the
             // dispatcher thread.
-            m_dispatcher.Invoke(() =>
+            m_dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 // The null check lets the callback run safely when every listener has gone.
                 if (m_propertyChanged != null)
                 {
                     m_propertyChanged(this, new ObservablePropertyEventArgs(kind));
                 }
-            });
+            }));
         }
 
         #endregion

@@ -7,6 +7,8 @@ using BrivaNix;
 /// </summary>
 internal sealed class ObserverBinding : SharedObject
 {
+    public ObserverBinding(IntPtr observer) : base(observer) { }
+
     [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
     private static extern int GraphicObserver_RegisterCallback(IntPtr observer, string id, IntPtr callback);
 

@@ -63,7 +63,7 @@ namespace BrivaNix
             // success, so a failed create leaves the previous scene graph current.
             var errorCode = ProjectManager_CreateProject(filePath, projectName, &scenegraphHandle);
 
-            if (errorCode == BrivaNixErrorCode.kNoError)
+            if (errorCode == BrivaNixErrorCode.No_Error)
             {
                 SceneGraph.SetInstance(new SceneGraph(scenegraphHandle));
 
@@ -84,7 +84,7 @@ namespace BrivaNix
             var scenegraphHandle = System.IntPtr.Zero;
             var errorCode = ProjectManager_LoadProject(filePath, &scenegraphHandle);
 
-            if (errorCode == BrivaNixErrorCode.kNoError)
+            if (errorCode == BrivaNixErrorCode.No_Error)
             {
                 SceneGraph.SetInstance(new SceneGraph(scenegraphHandle));
             }
@@ -97,7 +97,7 @@ namespace BrivaNix
             var scenegraphHandle = System.IntPtr.Zero;
             var errorCode = ProjectManager_LoadProjectFromTempFolder(folderPath, &scenegraphHandle);
 
-            if (errorCode == BrivaNixErrorCode.kNoError)
+            if (errorCode == BrivaNixErrorCode.No_Error)
             {
                 SceneGraph.SetInstance(new SceneGraph(scenegraphHandle));
             }
