@@ -307,14 +307,17 @@ namespace BrivaNix
 
             // Invoke blocks the native calling thread until the handlers have run on the
             // dispatcher thread.
-            m_dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            Action raise = () =>
             {
                 // The null check lets the callback run safely when every listener has gone.
                 if (m_propertyChanged != null)
                 {
                     m_propertyChanged(this, new ObservablePropertyEventArgs(kind));
                 }
-            }));
+            };
+            // On the dispatcher's own thread the handlers run at once: Mono's Invoke runs them
+            // but never returns.
+            if (m_dispatcher.CheckAccess()) raise(); else m_dispatcher.Invoke(DispatcherPriority.Normal, raise);
         }
 
         #endregion
