@@ -74,7 +74,7 @@ namespace scene
 				std::string name;
 				std::getline(in >> std::ws, name);
 				if (word == "name") scene->name = name;
-				else graphic = word == "cloud" ? (Graphic*)scene->AddCloud(name) : scene->AddMesh(name);
+				else graphic = word == "cloud" ? (Graphic*)scene->Add(scene->clouds, name) : scene->Add(scene->meshes, name);
 			}
 			else if (word == "thumbnail") ok = ReadHex(in, scene->thumbnail, scene->thumbnail.size());
 			else if (word == "visible" && graphic) ok = ReadValues(in, &graphic->visible, 1);

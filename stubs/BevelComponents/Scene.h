@@ -77,8 +77,15 @@ namespace scene
 		StatusSnapshot statusesAtStart;
 		float uiAtStart[4];
 
-		PointCloud* AddCloud(const std::string& name);
-		Mesh* AddMesh(const std::string& name);
+		// Makes a graphic of this graph at the end of its list (clouds or meshes).
+		template <class T> T* Add(std::vector<T*>& list, const std::string& graphicName)
+		{
+			auto* graphic = new T();
+			graphic->name = graphicName;
+			owned.push_back(graphic);
+			list.push_back(graphic);
+			return graphic;
+		}
 		StatusSnapshot Snapshot(bool visibleOnly) const;
 		~SceneGraph();
 	};

@@ -26,24 +26,6 @@ namespace scene
 			out[r] = transform[r] * p[0] + transform[4 + r] * p[1] + transform[8 + r] * p[2] + transform[12 + r];
 	}
 
-	PointCloud* SceneGraph::AddCloud(const std::string& cloudName)
-	{
-		auto* cloud = new PointCloud();
-		cloud->name = cloudName;
-		owned.push_back(cloud);
-		clouds.push_back(cloud);
-		return cloud;
-	}
-
-	Mesh* SceneGraph::AddMesh(const std::string& meshName)
-	{
-		auto* mesh = new Mesh();
-		mesh->name = meshName;
-		owned.push_back(mesh);
-		meshes.push_back(mesh);
-		return mesh;
-	}
-
 	StatusSnapshot SceneGraph::Snapshot(bool visibleOnly) const
 	{
 		StatusSnapshot snapshot;
@@ -265,13 +247,13 @@ BEVEL_API void SceneGraph_GetThumbnail(SceneGraph* scene, uint8_t* image)
 BEVEL_API void* SceneGraph_CreatePointCloud(SceneGraph* scene, const char16_t* name)
 {
 	Touch();
-	return scene->AddCloud(FromUtf16(name));
+	return scene->Add(scene->clouds, FromUtf16(name));
 }
 
 BEVEL_API void* SceneGraph_CreateMesh(SceneGraph* scene, const char16_t* name)
 {
 	Touch();
-	return scene->AddMesh(FromUtf16(name));
+	return scene->Add(scene->meshes, FromUtf16(name));
 }
 
 BEVEL_API int SceneGraph_PointCloudCount(SceneGraph* scene) { return (int)scene->clouds.size(); }

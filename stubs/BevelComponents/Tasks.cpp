@@ -152,7 +152,7 @@ BEVEL_API Task* SceneGraph_MeshVisiblePointClouds(SceneGraph* scene, int octreeD
 		std::vector<float> points = VisiblePoints(scene);
 		if (points.size() < 9) return MFTask_MeshingFailed;
 		task.Report(0, "Meshing");
-		Mesh* mesh = scene->AddMesh("Mesh");
+		Mesh* mesh = scene->Add(scene->meshes, "Mesh");
 		mesh->faces = Triangulate(points);
 		mesh->vertices = std::move(points);
 		Touch();
