@@ -1673,5 +1673,11 @@ namespace App.Resources {
         public static string GetText311() {
             return GetResourceManager().GetString(Localizer.lc(-201621309), resourceCulture);
         }
+        
+        public static string No {
+            get {
+                return GetResourceManager().GetString(Localizer.lc(-201621512), resourceCulture);
+            }
+        }
     }
 }
