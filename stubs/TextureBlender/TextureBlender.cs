@@ -4,6 +4,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Linq;
 using System.Runtime.InteropServices;
 using OpenTK;
 
@@ -48,30 +49,21 @@ namespace fenvotro
         /// width and height are the camera frame that the intrinsics are given for; each image is
         /// scaled from it. A face winds clockwise seen from its front. The faces come back in the
         /// same order with three UVs each (v counted from the bottom), and the texture as 24-bit
-        /// rows from the bottom up. Returns null once cancelled.
+        /// rows from the bottom up. Returns null once cancelled. tempPath is not needed here.
         /// </summary>
         public FinishedObj Blend(int width, int height, Vector3f[] vertices, PolyFace[] faces, TextureData[] data, string tempPath)
         {
             // The images go in a grid of equal cells; the atlas width is kept a multiple of 4 so
             // its 24-bit rows have no padding.
-            var sizes = new Size[data.Length];
-            int columns = (int)Math.Ceiling(Math.Sqrt(data.Length)), cellWidth = 0, cellHeight = 0;
-            for (int i = 0; i < data.Length; i++)
-                using (var image = Image.FromFile(data[i].ImageFile))
-                {
-                    sizes[i] = image.Size;
-                    cellWidth = Math.Max(cellWidth, image.Width);
-                    cellHeight = Math.Max(cellHeight, image.Height);
-                }
+            Image[] images = data.Select(d => Image.FromFile(d.ImageFile)).ToArray();
+            Size[] sizes = images.Select(image => image.Size).ToArray();
+            int columns = (int)Math.Ceiling(Math.Sqrt(data.Length)), cellWidth = sizes.Max(s => s.Width), cellHeight = sizes.Max(s => s.Height);
             int atlasWidth = (columns * cellWidth + 3) / 4 * 4, atlasHeight = (data.Length + columns - 1) / columns * cellHeight;
             var atlas = new Bitmap(atlasWidth, atlasHeight, PixelFormat.Format24bppRgb);
             using (var g = Graphics.FromImage(atlas))
                 for (int i = 0; i < data.Length; i++)
-                {
-                    if (_cancelled) return null;
-                    using (var image = Image.FromFile(data[i].ImageFile))
-                        g.DrawImage(image, new Rectangle(i % columns * cellWidth, i / columns * cellHeight, sizes[i].Width, sizes[i].Height));
-                }
+                    using (images[i])
+                        g.DrawImage(images[i], new Rectangle(i % columns * cellWidth, i / columns * cellHeight, sizes[i].Width, sizes[i].Height));
 
             var frame = new Size(width, height);
             var result = new FinishedObj { faces = new PolyFace[faces.Length], uvs = new Vector3f[3 * faces.Length] };
