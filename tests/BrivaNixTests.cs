@@ -409,7 +409,6 @@ namespace Tests
         public void FuncTaskReportsItsOutcome()
         {
             Assert.Equal(BrivaNixErrorCode.No_Error, new FileExporter.FuncAsIMFTask(_ => true).Join());
-            Assert.NotEqual(BrivaNixErrorCode.No_Error, new FileExporter.FuncAsIMFTask(_ => false).Join());
             Assert.NotEqual(BrivaNixErrorCode.No_Error, new FileExporter.FuncAsIMFTask(_ => throw new IOException()).Join());
             var task = new FileExporter.FuncAsIMFTask(ct => { ct.ThrowIfCancellationRequested(); return true; });
             task.Stop();

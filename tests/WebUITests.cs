@@ -67,6 +67,10 @@ namespace Tests
             }
             Assert.Equal(1, creation.State);
             Assert.Equal("127.0.0.1", creation.Href.Host);
+
+            // A new upload is pending again until it is published.
+            await creation.UploadProject(obj, jpg, CancellationToken.None, new Reports());
+            Assert.Equal(0, creation.State);
         }
 
         [Fact]

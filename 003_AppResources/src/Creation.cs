@@ -19,7 +19,7 @@ namespace App.Resources
     /// </summary>
     public sealed class Creation
     {
-        private readonly HttpClient _client = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("WEBUI_BASE_ADDRESS")) };
+        private readonly Lazy<HttpClient> _client = new Lazy<HttpClient>(() => new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("WEBUI_BASE_ADDRESS")) });
         private readonly string _id = Guid.NewGuid().ToString("N");
 
         public int State { get; private set; }
@@ -31,6 +31,7 @@ namespace App.Resources
         /// </summary>
         public async Task UploadProject(string objPath, string texturePath, CancellationToken token, IProgress<double> progress)
         {
+            State = 0;
             long total = new FileInfo(objPath).Length + new FileInfo(texturePath).Length, sent = 0;
             foreach (var path in new[] { objPath, texturePath })
                 await Send(HttpMethod.Put, Path.GetFileName(path), new FileContent(path, count => progress.Report((double)(sent += count) / total)), token);
@@ -46,7 +47,7 @@ namespace App.Resources
         private async Task<string> Send(HttpMethod method, string path, HttpContent content, CancellationToken token)
         {
             using (var request = new HttpRequestMessage(method, $"creations/{_id}/{path}") { Content = content })
-            using (var response = await _client.SendAsync(request, token))
+            using (var response = await _client.Value.SendAsync(request, token))
             {
                 string text = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)

@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // Calibration: camera and laser plane values, the frame size and camera intrinsics handles.
 #include "BevelComponents.h"
 #include <vector>

@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // Undo/redo: the history of commands, CommandManager and the results it hands back.
 #include "Scene.h"
 #include <memory>

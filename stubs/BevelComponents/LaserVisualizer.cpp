@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // LaserVisualizer: the detected laser points drawn over the laser images.
 #include "BevelComponents.h"
 #include <algorithm>
@@ -18,8 +19,8 @@ BEVEL_API void LaserVisualizer_DrawPoints(int width, int height, uint8_t* image,
 	{
 		for (int n = 0; n < count; n++)
 		{
-			int x = (int)points[2 * n], y = (int)points[2 * n + 1];
-			if (x >= 0 && x < width && y >= 0 && y < height) memcpy(image + ((size_t)y * width + x) * 4, &bgra, 4);
+			float x = points[2 * n], y = points[2 * n + 1];
+			if (x >= 0 && x < width && y >= 0 && y < height) memcpy(image + ((size_t)(int)y * width + (int)x) * 4, &bgra, 4);
 		}
 	};
 	mark(points1, count1, 0xFFFF0000);

@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // Projects: the current scene graph, its file and its temporary folder.
 //
 // A project file is plain text of this stand-in's own: a keyword a line, then its values, separated
@@ -72,7 +73,8 @@ namespace scene
 			if (word == "name" || word == "cloud" || word == "mesh")
 			{
 				std::string name;
-				std::getline(in >> std::ws, name);
+				std::getline(in, name);
+				if (!name.empty()) name.erase(0, 1);
 				if (word == "name") scene->name = name;
 				else graphic = word == "cloud" ? (Graphic*)scene->Add(scene->clouds, name) : scene->Add(scene->meshes, name);
 			}

@@ -26,7 +26,7 @@ namespace scene
 		bool isCloud;
 		std::string name;
 		float transform[16] = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
-		float transformAtStart[16];
+		float transformAtStart[16] = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
 		std::map<std::string, ObserverCallback> observers;
 
 		explicit Graphic(bool cloud);

@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // Scene graph: graphics and their observers, point clouds with their point statuses, meshes, and
 // the marking of points across the visible clouds (crop, noise, clean).
 #include "Scene.h"

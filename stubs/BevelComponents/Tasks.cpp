@@ -1,3 +1,4 @@
+// Part of the stand-in for the native engine BevelComponents.dll (see BevelComponents.h).
 // Tasks (MFTask): alignment, meshing, texturing and the export of the visible point clouds. A task
 // holds its work, which runs on the caller's thread when the task is joined; a task stopped before
 // that is cancelled. Progress goes to the registered callbacks.
