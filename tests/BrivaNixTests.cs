@@ -76,7 +76,7 @@ namespace Tests
         /// <summary>
         /// Loads the project on the engine thread, runs the test and unloads it.
         /// </summary>
-        private static void WithProject(string body, Action<SceneGraph> test) => EngineThread.Run(() =>
+        internal static void WithProject(string body, Action<SceneGraph> test) => EngineThread.Run(() =>
         {
             string path = TempFile(".bevel");
             File.WriteAllText(path, "bevelproject 1\n" + body);

@@ -21,19 +21,6 @@ namespace Tests
         private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Dir, Guid.NewGuid().ToString())).FullName;
 
         /// <summary>
-        /// Loads the project (in the format of stubs/BevelComponents/Project.cpp) on the engine
-        /// thread, runs the test and unloads it.
-        /// </summary>
-        private static void WithProject(string body, Action<SceneGraph> test) => EngineThread.Run(() =>
-        {
-            string path = Path.Combine(NewFolder(), "project.bevel");
-            File.WriteAllText(path, "bevelproject 1\n" + body);
-            Assert.Equal(BrivaNixErrorCode.No_Error, ProjectManager.Instance.LoadProject(path));
-            try { test(SceneGraph.Instance); }
-            finally { ProjectManager.Instance.UnloadProject(); }
-        });
-
-        /// <summary>
         /// A 64 x 48 camera image line, 3 bytes a pixel (B G R) and rows bottom up, of a camera
         /// on the z axis of the square, 2 away, with its intrinsics for the 1280 x 960 frame.
         /// </summary>
@@ -57,7 +44,7 @@ namespace Tests
                 (ExportFileType.STL, "stl", "^facet normal 0 0 1$", 2), (ExportFileType.GLTF2, "gltf", "\"count\":4,\"type\":\"VEC3\"", 1),
                 (ExportFileType.DAE, "dae", "count=\"4\" stride=\"3\"", 1) };
             foreach (bool textured in new[] { false, true })
-                WithProject(Square + (textured ? "uvs 5\n0 0\n1 0\n1 1\n0 1\n0 0\ntexture 2 2 " + new string('f', 32) + "\n" : ""), scene =>
+                BrivaNixTests.WithProject(Square + (textured ? "uvs 5\n0 0\n1 0\n1 1\n0 1\n0 0\ntexture 2 2 " + new string('f', 32) + "\n" : ""), scene =>
                 {
                     foreach (var (type, extension, pattern, count) in formats)
                     {
@@ -77,9 +64,9 @@ namespace Tests
         [Fact]
         public void ExportMeshThreadedFailsWithoutAMeshOrAFolder()
         {
-            WithProject("name empty\n", scene => Assert.Equal("No meshes to export.",
+            BrivaNixTests.WithProject("name empty\n", scene => Assert.Equal("No meshes to export.",
                 Assert.Throws<Exception>(() => FileExporter.ExportMeshThreaded(null, ExportFileType.OBJ, Path.Combine(NewFolder(), "a.obj"))).Message));
-            WithProject(Square, scene => Assert.Equal("Export failed.",
+            BrivaNixTests.WithProject(Square, scene => Assert.Equal("Export failed.",
                 Assert.Throws<Exception>(() => FileExporter.ExportMeshThreaded(scene.Meshes[0], ExportFileType.STL, Path.Combine(Dir, "missing", "a.stl"))).Message));
         }
 
@@ -90,7 +77,7 @@ namespace Tests
             // lower right blue (the upper half is the second half of the rows).
             string cloud = "cloud scan\npoints 1\n0 0 0 0\n" + Image(-2, (column, row) => Color.Gray) +
                 Image(2, (column, row) => row >= 24 && column < 32 ? Color.Red : row < 24 && column >= 32 ? Color.Blue : Color.Lime);
-            WithProject(Square + cloud, scene =>
+            BrivaNixTests.WithProject(Square + cloud, scene =>
             {
                 Mesh mesh = scene.Meshes[0];
                 var stopped = new TexturingTask();

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 
 namespace Assimp
 {
-    public enum PrimitiveType { Point = 1, Line = 2, Triangle = 4, Polygon = 8 }
-    public enum TextureType { None, Diffuse }
-    public enum TextureMapping { FromUV, Unknown }
-    public enum TextureOperation { Multiply, Add }
-    public enum TextureWrapMode { Wrap, Clamp }
-    public enum PostProcessSteps { None = 0, JoinIdenticalVertices = 2 }
+    public enum PrimitiveType { Triangle = 4 }
+    public enum TextureType { Diffuse = 1 }
+    public enum TextureMapping { Unknown = 5 }
+    public enum TextureOperation { Add = 1 }
+    public enum TextureWrapMode { Wrap }
+    public enum PostProcessSteps { JoinIdenticalVertices = 2 }
 
     public struct Vector3D
     {
@@ -31,25 +31,22 @@ namespace Assimp
 
     public class Node
     {
-        public string Name { get; }
         public List<int> MeshIndices { get; } = new List<int>();
-        public Node(string name) { Name = name; }
+        public Node(string name) { }
     }
 
     public class Mesh
     {
         public string Name { get; }
-        public PrimitiveType PrimitiveType { get; }
         public List<Vector3D> Vertices { get; } = new List<Vector3D>();
         public List<Face> Faces { get; } = new List<Face>();
         public int MaterialIndex { get; set; }
-        public List<Vector3D>[] TextureCoordinateChannels { get; } = { new List<Vector3D>(), new List<Vector3D>(), new List<Vector3D>(), new List<Vector3D>() };
-        public int[] UVComponentCount { get; } = new int[4];
+        public List<Vector3D>[] TextureCoordinateChannels { get; } = { new List<Vector3D>() };
+        public int[] UVComponentCount { get; } = new int[1];
 
         public Mesh(string name, PrimitiveType primitiveType)
         {
             Name = name;
-            PrimitiveType = primitiveType;
         }
     }
 
@@ -57,28 +54,12 @@ namespace Assimp
     {
         public string FilePath;
         public TextureType TextureType;
-        public int TextureIndex;
-        public TextureMapping Mapping;
-        public int UVIndex;
-        public float BlendFactor;
-        public TextureOperation Operation;
-        public TextureWrapMode WrapModeU;
-        public TextureWrapMode WrapModeV;
-        public int Flags;
 
         public TextureSlot(string filePath, TextureType typeSemantic, int texIndex, TextureMapping mapping, int uvIndex,
             float blendFactor, TextureOperation texOp, TextureWrapMode wrapModeU, TextureWrapMode wrapModeV, int flags)
         {
             FilePath = filePath;
             TextureType = typeSemantic;
-            TextureIndex = texIndex;
-            Mapping = mapping;
-            UVIndex = uvIndex;
-            BlendFactor = blendFactor;
-            Operation = texOp;
-            WrapModeU = wrapModeU;
-            WrapModeV = wrapModeV;
-            Flags = flags;
         }
     }
 

@@ -123,4 +123,23 @@ namespace scene
 	void SetTransform(Graphic* graphic, const float* matrix);
 	void Insert(SceneGraph* scene, Graphic* graphic, int index);
 	int Remove(SceneGraph* scene, Graphic* graphic);
+
+	// Calls mark(cloud, statuses, i, point) for each non-cleaned point of each visible cloud, with the
+	// point under its cloud's transform, then sets the statuses of each cloud that mark changed.
+	template <class F> void MarkVisiblePoints(SceneGraph* scene, F mark)
+	{
+		for (auto* cloud : scene->clouds)
+		{
+			if (!cloud->visible) continue;
+			std::vector<int> statuses = cloud->statuses;
+			for (size_t i = 0; i < cloud->Count(); i++)
+			{
+				if (statuses[i] == Cleaned) continue;
+				float p[3];
+				cloud->Transform(&cloud->points[3 * i], p);
+				mark(cloud, statuses, i, p);
+			}
+			if (statuses != cloud->statuses) SetStatuses(cloud, statuses);
+		}
+	}
 }

@@ -324,25 +324,6 @@ BEVEL_API void SceneGraph_PointStatusUpdateStoptWithUI(SceneGraph* scene, float 
 	StopUpdate(scene, StatusUICmd, ui);
 }
 
-// Calls mark(cloud, statuses, i, point) for each non-cleaned point of each visible cloud, with the
-// point under its cloud's transform, then sets the statuses of each cloud that mark changed.
-template <class F> static void MarkVisiblePoints(SceneGraph* scene, F mark)
-{
-	for (auto* cloud : scene->clouds)
-	{
-		if (!cloud->visible) continue;
-		std::vector<int> statuses = cloud->statuses;
-		for (size_t i = 0; i < cloud->Count(); i++)
-		{
-			if (statuses[i] == Cleaned) continue;
-			float p[3];
-			cloud->Transform(&cloud->points[3 * i], p);
-			mark(cloud, statuses, i, p);
-		}
-		if (statuses != cloud->statuses) SetStatuses(cloud, statuses);
-	}
-}
-
 // The cylinder stands on the Y axis through the centre of the visible points' bounding box: its
 // bottom and top lie at those fractions of the box's height, its radius is that fraction of the
 // box's half diagonal in X and Z. Points outside become Selected_Cropped; cropped points inside go

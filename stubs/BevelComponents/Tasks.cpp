@@ -27,16 +27,10 @@ namespace scene
 	};
 
 	// The non-cleaned points of the visible clouds under their transforms, x, y, z a point.
-	static std::vector<float> VisiblePoints(const SceneGraph* scene)
+	static std::vector<float> VisiblePoints(SceneGraph* scene)
 	{
 		std::vector<float> points;
-		for (auto* cloud : scene->clouds)
-			for (size_t i = 0; cloud->visible && i < cloud->Count(); i++)
-				if (cloud->statuses[i] != Cleaned)
-				{
-					points.resize(points.size() + 3);
-					cloud->Transform(&cloud->points[3 * i], &points[points.size() - 3]);
-				}
+		MarkVisiblePoints(scene, [&](PointCloud*, std::vector<int>&, size_t, const float* p) { points.insert(points.end(), p, p + 3); });
 		return points;
 	}
 
