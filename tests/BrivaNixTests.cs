@@ -213,10 +213,21 @@ namespace Tests
 
                 cloud.SetVisible(true, true);
                 cloud.Name = "b";
+                // A translation, a new position and a whole matrix between start and stop are one move.
+                cloud.TransformChangeStart();
+                cloud.Translate(1, 0, 0);
+                cloud.SetPosition(cloud.Transform.M14, 2, 0);
+                var moved = cloud.Transform;
+                moved.M34 = 3;
+                cloud.Transform = moved;
+                cloud.TransformChangeStop();
+                Assert.Equal(new Vector3(1, 3, 3), cloud.TransformedPoints[1].Item1.Position);
                 scene.RemoveMesh(scene.Meshes[0]);
                 Assert.Empty(scene.Meshes);
                 Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicDelete, commands.Undo().Code);
                 Assert.Equal("m", scene.Meshes.Single().Name);
+                Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicTransform, commands.Undo().Code);
+                Assert.Equal(Matrix4.Identity, cloud.Transform);
                 Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicName, commands.Undo().Code);
                 Assert.Equal("a", cloud.Name);
                 Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicVisibility, commands.Undo().Code);
@@ -227,6 +238,8 @@ namespace Tests
                 Assert.True(cloud.Visible);
                 Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicName, commands.Redo().Code);
                 Assert.Equal("b", cloud.Name);
+                Assert.Equal(BrivaNixCommandReturnCode.CommandChangeGraphicTransform, commands.Redo().Code);
+                Assert.Equal(moved, cloud.Transform);
                 // A new change drops what could be redone.
                 cloud.Name = "c";
                 Assert.Equal(BrivaNixCommandReturnCode.NoRedoPossible, commands.Redo().Code);
@@ -261,19 +274,20 @@ namespace Tests
         public void BrushSelectsAndDeselectsPointsUnderTheCursor()
         {
             // A 7 x 7 grid one unit apart, moved to z = 1, 49 units before the camera: a unit is
-            // about 8 pixels on an 800 pixel screen with a 90 degree field of view.
+            // about 8 pixels on a view 480 wide and 800 high with a 90 degree vertical field of view.
+            // Read from the horizontal scale, that field would be 62 degrees and the brush too small.
             var grid = from x in Enumerable.Range(-3, 7) from y in Enumerable.Range(-3, 7) select ((float)x, (float)y, 0f, 0);
             WithProject(Cloud("grid", "transform 1 0 0 0 0 1 0 0 0 0 1 0 0 0 1 1\n", grid), scene =>
             {
                 var cloud = scene.PointClouds[0];
                 var eye = new Vector3(0, 0, 50);
-                var projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1, 1, 1000);
+                var projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 0.6f, 1, 1000);
                 var view = Matrix4.LookAt(eye, Vector3.Zero, Vector3.UnitY);
                 var selector = new BrushSelector { BrushMode = BrushMode.Add };
                 Action<float> stroke = x =>
                 {
                     selector.StartSelection();
-                    selector.SelectAt(x, 400, 800, 800, projection, view, eye);
+                    selector.SelectAt(x, 400, 480, 800, projection, view, eye);
                     selector.StopSelection();
                 };
 
@@ -282,7 +296,7 @@ namespace Tests
                 Assert.False(CommandManager.Instance.CanUndo);
 
                 // A 10 pixel brush takes the centre and its four neighbours.
-                stroke(400);
+                stroke(240);
                 Assert.Equal(5, cloud.SelectedPointCount);
                 Assert.Equal(BrivaNixCommandReturnCode.CommandChangePointStatus, CommandManager.Instance.Undo().Code);
                 Assert.Equal(0, cloud.SelectedPointCount);
@@ -292,16 +306,16 @@ namespace Tests
                 Assert.Equal(10, selector.BrushRadiusInPixel);
                 selector.BrushRadiusInPixel = BrushSelector.BrushRadiusMin;
                 selector.ToogleAddSubstractMode();
-                stroke(400);
+                stroke(240);
                 Assert.Equal(4, cloud.SelectedPointCount);
 
                 selector.Pause();
                 Assert.Equal(BrushMode.None, selector.BrushMode);
-                stroke(408);
+                stroke(248);
                 Assert.Equal(4, cloud.SelectedPointCount);
                 selector.Resume();
                 Assert.Equal(BrushMode.Substract, selector.BrushMode);
-                stroke(408);
+                stroke(248);
                 Assert.Equal(3, cloud.SelectedPointCount);
                 Projects.UnloadProject();
                 GC.KeepAlive(selector);

@@ -277,9 +277,9 @@ namespace BrivaNix
       mouseRayEnd -= _cameraPos;
       mouseRayEnd.Normalize();
 
-      // Full vertical field of view taken from the projection scale. M11 = 1 gives 2*atan(1) = 90
-      // degrees.
-      float alpha = (float)Math.Atan(1 / _projMat.M11) * 2;
+      // Full vertical field of view taken from the vertical projection scale. M22 = 1 gives
+      // 2*atan(1) = 90 degrees.
+      float alpha = (float)Math.Atan(1 / _projMat.M22) * 2;
 
       float distRelation = GetWorldDistanceFromScreenDistance(screenH, MathHelper.RadiansToDegrees(alpha), 100);
       // World size of one pixel at distance 100, divided by 100, gives the brush radius per unit

@@ -52,7 +52,7 @@ namespace BrivaNix
             // the same cancellation token.
             FuncAsIMFTask task = new FuncAsIMFTask((ct) => {
                 string fileNameWithoutExt = Path.GetFileNameWithoutExtension(filePath);
-                Scene scene = ConvertMFSceneGraphToAssimpSceneGraph(SceneGraph.Instance.Meshes.First(), fileNameWithoutExt, out Bitmap texture); //Bevel only supports exporting *MFSceneGraph item, so throw exception if there is not at least some *MFSceneGraph items
+                Scene scene = ConvertMFSceneGraphToAssimpSceneGraph(mesh, fileNameWithoutExt, out Bitmap texture); //Bevel only exports meshes of the scene graph, so the check above throws when it holds none
 
                 // A cancellation checkpoint after the costly conversion and before any file is
                 // written, so a stop leaves nothing on disk.

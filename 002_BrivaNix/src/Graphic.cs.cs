@@ -202,6 +202,25 @@ namespace BrivaNix
 
                 return transform;
             }
+            set
+            {
+                // Written back column based, in the order the getter reads it.
+                float* matrixPtr = stackalloc float[16];
+                for (int column = 0; column < 4; column++)
+                    for (int row = 0; row < 4; row++)
+                        matrixPtr[column * 4 + row] = value[row, column];
+                Graphic_SetTransformData(_object, matrixPtr);
+            }
+        }
+
+        public void Translate(float tx, float ty, float tz)
+        {
+            Graphic_Translate(_object, tx, ty, tz);
+        }
+
+        public void SetPosition(float x, float y, float z)
+        {
+            Graphic_SetPosition(_object, x, y, z);
         }
         #endregion
 
