@@ -67,6 +67,8 @@ namespace Tests
             }
             Assert.Equal(1, creation.State);
             Assert.Equal("127.0.0.1", creation.Href.Host);
+            // The page then asks its string table for the dialog's text, which the table answers.
+            Assert.Null(ResourceStrings.GetText040());
 
             // A new upload is pending again until it is published.
             await creation.UploadProject(obj, jpg, CancellationToken.None, new Reports());

@@ -7,7 +7,7 @@ using System.Windows;
 namespace App.Resources
 {
     /// <summary>
-    /// The page's members that ExportAndOpenWebUIAsync uses, and its button.
+    /// The page's members that ExportAndOpenWebUIAsync uses, and its buttons.
     /// </summary>
     public sealed partial class ProjectPreviewer
     {
@@ -28,6 +28,11 @@ namespace App.Resources
         private async void WebUIButton_Click(object sender, RoutedEventArgs e)
         {
             await ExportAndOpenWebUIAsync();
+        }
+
+        private void CancelUploadButton_Click(object sender, RoutedEventArgs e)
+        {
+            _uploadCancellationTokenSource?.Cancel();
         }
 
         /// <summary>

@@ -3,7 +3,9 @@
 // stores the files put to creations/{id}/{file name} in a folder under the temporary folder, and
 // answers a POST to creations/{id}/publish with {"state", "href"}: pending (0) for a short while
 // after the first publish request, then published (1) with the page's address when an uploaded
-// OBJ file has a face, else failed (-1). A creation with no upload answers 404.
+// OBJ file has a face, else failed (-1). A creation with no upload answers 404. At that address,
+// a GET of creations/{id}/ answers an HTML page that links each uploaded file, and a GET of
+// creations/{id}/{file name} answers that file; an unknown id or file answers 404.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +46,11 @@ namespace WebUIService
         private static void Answer(HttpListenerRequest request, HttpListenerResponse response, string prefix)
         {
             string[] parts = request.Url.AbsolutePath.Trim('/').Split('/');
+            if (request.HttpMethod == "GET" && parts.Length >= 2 && parts.Length <= 3 && parts[0] == "creations")
+            {
+                Serve(response, Path.Combine(Store, parts[1]), parts.Length == 3 ? parts[2] : null);
+                return;
+            }
             if (parts.Length != 3 || parts[0] != "creations")
             {
                 Reply(response, 404, "Not found.");
@@ -75,9 +82,33 @@ namespace WebUIService
                 Reply(response, 405, "Method not allowed.");
         }
 
+        /// <summary>
+        /// The creation's page, each uploaded file's name as a link, or the named file. Files are
+        /// stored under the escaped names of their paths, which the links keep.
+        /// </summary>
+        private static void Serve(HttpListenerResponse response, string folder, string fileName)
+        {
+            string file = fileName == null ? null : Path.Combine(folder, fileName);
+            if (!Directory.Exists(folder) || file != null && !File.Exists(file))
+                Reply(response, 404, "Not found.");
+            else if (file != null)
+                Reply(response, 200, File.ReadAllBytes(file));
+            else
+            {
+                response.ContentType = "text/html; charset=utf-8";
+                var names = Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
+                Reply(response, 200, "<!DOCTYPE html>\n<html><body><ul>\n" + string.Concat(names.Select(name =>
+                    $"<li><a href=\"{WebUtility.HtmlEncode(name)}\">{WebUtility.HtmlEncode(Uri.UnescapeDataString(name))}</a></li>\n")) + "</ul></body></html>\n");
+            }
+        }
+
         private static void Reply(HttpListenerResponse response, int status, string text)
         {
-            byte[] body = Encoding.UTF8.GetBytes(text);
+            Reply(response, status, Encoding.UTF8.GetBytes(text));
+        }
+
+        private static void Reply(HttpListenerResponse response, int status, byte[] body)
+        {
             response.StatusCode = status;
             response.OutputStream.Write(body, 0, body.Length);
             response.Close();
