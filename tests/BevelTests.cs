@@ -71,7 +71,8 @@ namespace Tests
         [Fact]
         public void LaserRemovalTakesTheLineFromTheOtherFrames()
         {
-            // 5 pixels are 15 bytes a row, padded to 16. Frame f has its line at x = f + 1.
+            // 5 pixels are 15 bytes a row, padded to 16. Frame f has its line at x = f + 1, red and
+            // darker than the grey in blue, so a minimum over its own frame would give blue 40.
             var remover = LaserRemover.Create();
             LaserRemover.Initialize(remover, 5, 3, 3, new List<int> { 0, 2 }, IntPtr.Zero, IntPtr.Zero);
             for (int f = 0; f < 3; f++)
@@ -80,7 +81,7 @@ namespace Tests
                 {
                     for (int x = 0; x < 5; x++)
                         for (int y = 0; y < 3; y++)
-                            frame.SetPixel(x, y, x == f + 1 ? Color.White : Color.FromArgb(50 + 2 * f, 50 + 2 * f, 50 + 2 * f));
+                            frame.SetPixel(x, y, x == f + 1 ? Color.FromArgb(255, 40, 40) : Color.FromArgb(50 + 2 * f, 50 + 2 * f, 50 + 2 * f));
                     LaserRemover.ProcessNewFrame(remover, frame, IntPtr.Zero, IntPtr.Zero);
                 }
             }
@@ -115,7 +116,7 @@ namespace Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
-            var vertices = new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), new Point3D(1, 1, 0) };
+            var vertices = new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), new Point3D(1, 1, -1227.5625f) };
             var first = new Triangle(0, 1, 2) { TextureIndex = 1 };
             first.A.UpdateUV(0.25f, 0.5f);
             var faces = new List<Triangle> { first, new Triangle(1, 3, 2) { TextureIndex = 0 }, new Triangle(0, 2, 3) };
@@ -125,7 +126,7 @@ namespace Tests
             var obj = File.ReadAllLines(Path.Combine(folder, "scan.obj"));
             Assert.Equal(new[] { "mtllib scan.mtl", "f 1 3 4", "usemtl texture0", "f 2/4 4/5 3/6", "usemtl texture1", "f 1/1 2/2 3/3" },
                 obj.Where(l => !l.StartsWith("v")));
-            Assert.Equal("v 1 1 0", obj[4]);
+            Assert.Equal("v 1 1 -1227.5625", obj[4]);
             Assert.Equal("vt 0.25 0.5", obj[5]);
             Assert.Equal(new[] { "newmtl texture0", "map_Kd a.png", "newmtl texture1", "map_Kd b.png" },
                 File.ReadAllLines(Path.Combine(folder, "scan.mtl")));

@@ -325,7 +325,8 @@ namespace Tests
         [Fact]
         public void CropNoiseAndCleanWithUndo()
         {
-            string body = Cloud("a", "", Column(11)) + Cloud("hidden", "visible 0\n", new[] { (100f, 100f, 100f, 0) });
+            // The point at height 10 is brush-selected, which a crop keeps.
+            string body = Cloud("a", "", Column(10).Append((0f, 10f, 0f, 1))) + Cloud("hidden", "visible 0\n", new[] { (100f, 100f, 100f, 0) });
             WithProject(body, scene =>
             {
                 var cloud = scene.PointClouds[0];
@@ -336,12 +337,13 @@ namespace Tests
                 scene.PointStatusUpdateStart(0, 1, 0, 1);
                 scene.MarkSelectedOutsideRelativeBBRangeInVisiblePointCloud(0.8f, 0.2f, 1);
                 scene.PointStatusUpdateStop(0, 0.8f, 0.2f, 1);
-                Assert.Equal(new[] { 0, 1, 9, 10 }, Enumerable.Range(0, 11).Where(i => statuses()[i] == PointStatus.Selected_Cropped));
+                Assert.Equal(new[] { 0, 1, 9 }, Enumerable.Range(0, 11).Where(i => statuses()[i] == PointStatus.Selected_Cropped));
+                Assert.Equal(PointStatus.Selected_Brush, statuses()[10]);
                 Assert.Equal(4, scene.CountVisibleSelectedPoints());
                 Assert.Equal(0, hidden.SelectedPointCount);
                 using (var undone = (CommandResultWithUIValues)CommandManager.Instance.Undo())
                     Assert.Equal(1, undone.CropTop);
-                Assert.Equal(0, cloud.SelectedPointCount);
+                Assert.Equal(1, cloud.SelectedPointCount);
                 using (var redone = (CommandResultWithUIValues)CommandManager.Instance.Redo())
                     Assert.Equal(0.8f, redone.CropTop);
                 Assert.Equal(4, cloud.SelectedPointCount);
@@ -358,11 +360,16 @@ namespace Tests
                 Assert.Equal(11, cloud.NonCleanedPointCount);
                 CommandManager.Instance.Redo();
 
-                // Of the seven left (heights 2 to 8), the two farthest from their centre are noisy;
-                // marking again first clears the earlier marks.
+                // Of the seven left (heights 2 to 8), the two farthest from their centre are noisy,
+                // but the brush-selected one keeps its status; marking again first clears the
+                // earlier marks.
+                cloud.UpdatePointStatus(new[] { 8 }, PointStatus.Selected_Brush, false);
                 scene.MarkNoisyPointsThreaded(100);
                 scene.MarkNoisyPointsThreaded(30);
-                Assert.Equal(new[] { 2, 8 }, Enumerable.Range(0, 11).Where(i => statuses()[i] == PointStatus.Selected_Noisy));
+                Assert.Equal(new[] { 2 }, Enumerable.Range(0, 11).Where(i => statuses()[i] == PointStatus.Selected_Noisy));
+                scene.MarkNoisyPointsThreaded(0);
+                Assert.Equal(PointStatus.Default, statuses()[2]);
+                Assert.Equal(PointStatus.Selected_Brush, statuses()[8]);
                 Assert.Equal(PointStatus.Default, hidden.TransformedPoints[0].Item2);
             });
         }
@@ -370,7 +377,8 @@ namespace Tests
         [Fact]
         public void VisiblePointCloudsExportToPlyAndXyz()
         {
-            string body = Cloud("a", "transform 1 0 0 0 0 1 0 0 0 0 1 0 1 0 0 1\n", new[] { (0f, 0f, 0f, 0), (1f, 2f, 3f, 1), (5f, 5f, 5f, 4) })
+            // Moved by 1000.0625, which takes all its 8 digits to be written.
+            string body = Cloud("a", "transform 1 0 0 0 0 1 0 0 0 0 1 0 1000.0625 0 0 1\n", new[] { (0f, 0f, 0f, 0), (1f, 2f, 3f, 1), (5f, 5f, 5f, 4) })
                 + Cloud("hidden", "visible 0\n", new[] { (9f, 9f, 9f, 0) });
             WithProject(body, scene =>
             {
@@ -378,9 +386,9 @@ namespace Tests
                 Assert.Equal(BrivaNixErrorCode.No_Error, FileExporter.ExportVisiblePointCloudsThreaded(scene, ExportFileType.PLY, ply).Join());
                 var lines = File.ReadAllLines(ply);
                 Assert.Equal(new[] { "ply", "format ascii 1.0", "element vertex 2" }, lines.Take(3));
-                Assert.Equal(new[] { "end_header", "1 0 0", "2 2 3" }, lines.Skip(6));
+                Assert.Equal(new[] { "end_header", "1000.0625 0 0", "1001.0625 2 3" }, lines.Skip(6));
                 Assert.Equal(BrivaNixErrorCode.No_Error, FileExporter.ExportVisiblePointCloudsThreaded(scene, ExportFileType.XYZ, xyz).Join());
-                Assert.Equal(new[] { "1 0 0", "2 2 3" }, File.ReadAllLines(xyz));
+                Assert.Equal(new[] { "1000.0625 0 0", "1001.0625 2 3" }, File.ReadAllLines(xyz));
 
                 var task = FileExporter.ExportVisiblePointCloudsThreaded(scene, ExportFileType.XYZ, stopped);
                 task.Stop();

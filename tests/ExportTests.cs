@@ -77,10 +77,11 @@ namespace Tests
         public void TexturingTaskTexturesTheMeshFromTheCameraThatFacesIt()
         {
             // Behind the square a grey view; in front the upper left of the view is red and the
-            // lower right blue (the upper half is the second half of the rows).
+            // lower right blue (the upper half is the second half of the rows). A third face, the back
+            // of the first, shares its three vertices and takes the grey view.
             string cloud = "cloud scan\npoints 1\n0 0 0 0\n" + Image(-2, (column, row) => Color.Gray) +
                 Image(2, (column, row) => row >= 24 && column < 32 ? Color.Red : row < 24 && column >= 32 ? Color.Blue : Color.Lime);
-            BrivaNixTests.WithProject(Square + cloud, scene =>
+            BrivaNixTests.WithProject(Square.Replace("faces 2", "faces 3") + "2 1 0\n" + cloud, scene =>
             {
                 Mesh mesh = scene.Meshes[0];
                 var stopped = new TexturingTask();
@@ -98,6 +99,7 @@ namespace Tests
                 Assert.All(uvs, uv => Assert.True(uv.X >= 0 && uv.X <= 1 && uv.Y >= 0 && uv.Y <= 1));
                 AssertColour(Color.Blue, texture, uvs, 0, 1, 2);
                 AssertColour(Color.Red, texture, uvs, 4, 2, 3);
+                AssertColour(Color.Gray, texture, uvs, 5, 6, 7);
             });
         }
 

@@ -31,16 +31,16 @@ BEVEL_API void FramesVector_Delete(void* frames)
 	delete (Frames*)frames;
 }
 
-// Keeps the frames whose indices are texture indices and the per-pixel minimum of all frames. The
-// laser sweeps, so a pixel of a texture frame that is clearly brighter than that minimum is laser,
-// and the minimum, from the other frames, takes its place. The mesh and the camera path are not
+// Keeps the frames whose indices are texture indices and, for each, the per-pixel minimum of the
+// other frames. The laser sweeps, so a pixel of a texture frame that is clearly brighter than that
+// minimum is laser, and the minimum takes its place. The mesh and the camera path are not
 // needed for that.
 struct LaserRemoverData
 {
 	int width = 0, height = 0, processed = 0;
 	std::vector<int> textureIndices;
 	std::vector<std::vector<uint8_t>> textures;
-	std::vector<uint8_t> minimum;
+	std::vector<std::vector<uint8_t>> minimums;	// one a texture
 };
 
 // In sums of the three channels.
@@ -49,9 +49,9 @@ static const int kLaserMargin = 60;
 static void Laserless(const LaserRemoverData& remover, size_t texture, uint8_t* out)
 {
 	const uint8_t* frame = remover.textures[texture].data();
-	const uint8_t* minimum = remover.minimum.data();
+	const uint8_t* minimum = remover.minimums[texture].data();
 	size_t stride = FrameBytes(remover.width, 1);
-	for (size_t row = 0; row < remover.minimum.size(); row += stride)
+	for (size_t row = 0; row < remover.minimums[texture].size(); row += stride)
 		for (size_t i = row; i < row + remover.width * 3; i += 3)
 		{
 			bool laser = frame[i] + frame[i + 1] + frame[i + 2] > minimum[i] + minimum[i + 1] + minimum[i + 2] + kLaserMargin;
@@ -74,7 +74,7 @@ BEVEL_API void LaserRemover_Initialize(void* handle, int frameWidth, int frameHe
 	remover.processed = 0;
 	remover.textureIndices.assign(textureIndices, textureIndices + textureCount);
 	remover.textures.assign(textureCount, std::vector<uint8_t>(bytes));
-	remover.minimum.assign(bytes, 255);
+	remover.minimums.assign(textureCount, std::vector<uint8_t>(bytes, 255));
 	g_frameWidth = frameWidth;
 	g_frameHeight = frameHeight;
 }
@@ -84,9 +84,10 @@ BEVEL_API void LaserRemover_ProcessNewFrame(void* handle, const uint8_t* frame, 
 	auto& remover = *(LaserRemoverData*)handle;
 	for (size_t t = 0; t < remover.textureIndices.size(); t++)
 		if (remover.textureIndices[t] == remover.processed)
-			memcpy(remover.textures[t].data(), frame, remover.minimum.size());
-	for (size_t i = 0; i < remover.minimum.size(); i++)
-		remover.minimum[i] = std::min(remover.minimum[i], frame[i]);
+			memcpy(remover.textures[t].data(), frame, remover.textures[t].size());
+		else
+			for (size_t i = 0; i < remover.minimums[t].size(); i++)
+				remover.minimums[t][i] = std::min(remover.minimums[t][i], frame[i]);
 	remover.processed++;
 }
 
@@ -107,7 +108,7 @@ BEVEL_API void* LaserRemover_GetLaserlessFramesPtr(void* handle)
 {
 	auto& remover = *(LaserRemoverData*)handle;
 	auto frames = new Frames{ remover.width, remover.height };
-	frames->images.assign(remover.textures.size(), std::vector<uint8_t>(remover.minimum.size()));
+	frames->images.assign(remover.textures.size(), std::vector<uint8_t>(FrameBytes(remover.width, remover.height)));
 	for (size_t t = 0; t < remover.textures.size(); t++)
 		Laserless(remover, t, frames->images[t].data());
 	return frames;

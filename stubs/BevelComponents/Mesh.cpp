@@ -38,6 +38,7 @@ BEVEL_API void MeshExporter_ExportObj(void* handle, const char* outputFolder, co
 		mtl << "newmtl texture" << k << "\nmap_Kd " << textureNames[k] << "\n";
 
 	std::ofstream obj(path + ".obj");
+	obj.precision(9);	// the significant digits that read a float back unchanged
 	obj << "mtllib " << meshName << ".mtl\n";
 	for (size_t i = 0; i < mesh.vertices.size(); i += 3)
 		obj << "v " << mesh.vertices[i] << ' ' << mesh.vertices[i + 1] << ' ' << mesh.vertices[i + 2] << '\n';

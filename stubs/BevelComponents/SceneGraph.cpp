@@ -326,8 +326,8 @@ BEVEL_API void SceneGraph_PointStatusUpdateStoptWithUI(SceneGraph* scene, float 
 
 // The cylinder stands on the Y axis through the centre of the visible points' bounding box: its
 // bottom and top lie at those fractions of the box's height, its radius is that fraction of the
-// box's half diagonal in X and Z. Points outside become Selected_Cropped; cropped points inside go
-// back to Default.
+// box's half diagonal in X and Z. Default points outside become Selected_Cropped; cropped points
+// inside go back to Default. Other statuses are kept.
 BEVEL_API void SceneGraph_MarkSelectedOutsideRelativeBBRangeInVisiblePointCloud(SceneGraph* scene, float top, float bottom, float radius)
 {
 	float lo[3] = { FLT_MAX, FLT_MAX, FLT_MAX }, hi[3] = { -FLT_MAX, -FLT_MAX, -FLT_MAX };
@@ -346,13 +346,14 @@ BEVEL_API void SceneGraph_MarkSelectedOutsideRelativeBBRangeInVisiblePointCloud(
 	{
 		float height = (p[1] - lo[1]) / (hi[1] - lo[1]);
 		bool outside = height > top + e || height < bottom - e || std::hypot(p[0] - cx, p[2] - cz) > radius * halfDiagonal * (1 + e);
-		if (outside) statuses[i] = Cropped;
-		else if (statuses[i] == Cropped) statuses[i] = Default;
+		if (outside && statuses[i] == Default) statuses[i] = Cropped;
+		else if (!outside && statuses[i] == Cropped) statuses[i] = Default;
 	});
 }
 
 // In each visible cloud, that percentage (0 to 100) of the non-cleaned points, the farthest from
-// their centroid, become Selected_Noisy. The work is done when the call returns: no task.
+// their centroid, become Selected_Noisy if they are Default. The work is done when the call
+// returns: no task.
 BEVEL_API void* SceneGraph_MarkNoisyPointsThreaded(SceneGraph* scene, float percent)
 {
 	for (auto* cloud : scene->clouds)
@@ -376,7 +377,8 @@ BEVEL_API void* SceneGraph_MarkNoisyPointsThreaded(SceneGraph* scene, float perc
 		std::stable_sort(kept.begin(), kept.end(), [&](size_t a, size_t b) { return distance(a) > distance(b); });
 		std::vector<int> statuses = cloud->statuses;
 		size_t noisy = std::min(kept.size(), (size_t)std::lround(kept.size() * percent / 100));
-		for (size_t n = 0; n < noisy; n++) statuses[kept[n]] = Noisy;
+		for (size_t n = 0; n < noisy; n++)
+			if (statuses[kept[n]] == Default) statuses[kept[n]] = Noisy;
 		if (statuses != cloud->statuses) SetStatuses(cloud, statuses);
 	}
 	return nullptr;
@@ -463,16 +465,41 @@ BEVEL_API void Mesh_GetUVs(Mesh* mesh, float* uvs)
 	std::copy(mesh->uvs.begin(), mesh->uvs.end(), uvs);
 }
 
-// Six floats a face, the (u, v) of its three corners; each corner's UV becomes its vertex's.
+// Six floats a face, the (u, v) of its three corners. A corner's UV becomes its vertex's; where the
+// vertex already has another UV (a texture seam), the corner takes a copy of the vertex with its
+// own UV, so the mesh may gain vertices.
 BEVEL_API void Mesh_UpdateUVs(Mesh* mesh, const float* uvs, int count)
 {
-	mesh->uvs.assign(mesh->vertices.size() / 3 * 2, 0.0f);
+	size_t vertexCount = mesh->vertices.size() / 3;
+	mesh->uvs.assign(vertexCount * 2, 0.0f);
+	std::vector<bool> hasUV(vertexCount);
+	std::vector<std::vector<int>> copies(vertexCount);
 	for (size_t f = 0; f < mesh->faces.size() / 3 && (int)(6 * f + 6) <= count; f++)
 		for (int c = 0; c < 3; c++)
 		{
-			int vertex = mesh->faces[3 * f + c];
-			mesh->uvs[2 * vertex] = uvs[6 * f + 2 * c];
-			mesh->uvs[2 * vertex + 1] = uvs[6 * f + 2 * c + 1];
+			int& vertex = mesh->faces[3 * f + c];
+			const float* uv = uvs + 6 * f + 2 * c;
+			auto sameUV = [&](int v) { return mesh->uvs[2 * v] == uv[0] && mesh->uvs[2 * v + 1] == uv[1]; };
+			if (!hasUV[vertex])
+			{
+				hasUV[vertex] = true;
+				std::copy(uv, uv + 2, &mesh->uvs[2 * vertex]);
+			}
+			else if (!sameUV(vertex))
+			{
+				auto copy = std::find_if(copies[vertex].begin(), copies[vertex].end(), sameUV);
+				if (copy != copies[vertex].end())
+				{
+					vertex = *copy;
+					continue;
+				}
+				int added = (int)(mesh->vertices.size() / 3);
+				float position[3] = { mesh->vertices[3 * vertex], mesh->vertices[3 * vertex + 1], mesh->vertices[3 * vertex + 2] };
+				mesh->vertices.insert(mesh->vertices.end(), position, position + 3);
+				mesh->uvs.insert(mesh->uvs.end(), uv, uv + 2);
+				copies[vertex].push_back(added);
+				vertex = added;
+			}
 		}
 	Touch();
 }

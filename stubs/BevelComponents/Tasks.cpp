@@ -81,6 +81,7 @@ namespace scene
 		{
 			std::vector<float> points = VisiblePoints(scene);
 			std::ofstream out(path);
+			out.precision(9);	// the significant digits that read a float back unchanged
 			task.Report(0, "Exporting point clouds");
 			if (ply)
 				out << "ply\nformat ascii 1.0\nelement vertex " << points.size() / 3
