@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -43,9 +44,9 @@ namespace Tests
             var formats = new[] { (ExportFileType.OBJ, "obj", "^v ", 4), (ExportFileType.PLY, "ply", "^element vertex 4$", 1),
                 (ExportFileType.STL, "stl", "^facet normal 0 0 1$", 2), (ExportFileType.GLTF2, "gltf", "\"count\":4,\"type\":\"VEC3\"", 1),
                 (ExportFileType.DAE, "dae", "count=\"4\" stride=\"3\"", 1) };
-            // The project's second mesh is exported, not its first.
+            // The project's second mesh is exported, not its first; its depth needs 9 significant digits.
             foreach (bool textured in new[] { false, true })
-                BrivaNixTests.WithProject("mesh other\nvertices 3\n5 5 5\n6 5 5\n5 6 5\nfaces 1\n0 1 2\n" + Square + (textured ? "uvs 5\n0 0\n1 0\n1 1\n0 1\n0 0\ntexture 2 2 " + new string('f', 32) + "\n" : ""), scene =>
+                BrivaNixTests.WithProject("mesh other\nvertices 3\n5 5 5\n6 5 5\n5 6 5\nfaces 1\n0 1 2\n" + Square.Replace(" 0\n", " -1227.56789\n") + (textured ? "uvs 5\n0 0\n1 0\n1 1\n0 1\n0 0\ntexture 2 2 " + new string('f', 32) + "\n" : ""), scene =>
                 {
                     foreach (var (type, extension, pattern, count) in formats)
                     {
@@ -55,7 +56,8 @@ namespace Tests
                         string text = File.ReadAllText(path);
                         Assert.Equal(count, Regex.Matches(text, pattern, RegexOptions.Multiline).Count);
                         if (type == ExportFileType.OBJ)
-                            Assert.Equal(new[] { "v 0 0 0", "v 1 0 0", "v 1 1 0", "v 0 1 0" }, File.ReadAllLines(path).Where(l => l.StartsWith("v ")));
+                            Assert.Equal(scene.Meshes[1].Vertices.Take(4).SelectMany(p => new[] { p.x, p.y, p.z }), File.ReadAllLines(path)
+                                .Where(l => l.StartsWith("v ")).SelectMany(l => l.Split(' ').Skip(1).Select(n => float.Parse(n, CultureInfo.InvariantCulture))));
                         bool namesTexture = textured && type != ExportFileType.PLY && type != ExportFileType.STL;
                         Assert.Equal(namesTexture, File.Exists(Path.Combine(folder, "square.jpg")));
                         string material = type == ExportFileType.OBJ ? File.ReadAllText(Path.Combine(folder, "square.mtl")) : text;

@@ -82,7 +82,7 @@ namespace Assimp
 
         private static string N(float f)
         {
-            return f.ToString(CultureInfo.InvariantCulture);
+            return f.ToString("R", CultureInfo.InvariantCulture);
         }
 
         private static string Join<T>(IEnumerable<T> items, Func<T, string> format, string separator = " ")
