@@ -440,9 +440,9 @@ namespace Tests
         [Fact]
         public void VoxelGridSortsPointsIntoCells()
         {
-            var points = new[] { new Point3D(1, 1, 1), new Point3D(9, 9, 9), new Point3D(9, 1, 1), new Point3D(0, 0, 0) };
+            var points = new[] { new Point3D(1, 1, 1), new Point3D(9, 9, 9), new Point3D(9, 1, 1), new Point3D(0, 0, 0), null };
             var grid = new VoxelGrid(points, 2, 2, 2);
-            // Padded by one unit, x runs from 0 to 10 in cells 5 wide; the point at the origin is left out.
+            // Padded by one unit, x runs from 0 to 10 in cells 5 wide; the point at the origin and the null are left out.
             Assert.Equal(5, grid.HorizontalResolution, 5);
             Assert.Equal(3, grid.AllBlocks.Count);
             Assert.Equal(new[] { 2 }, grid.Blocks[1][0][0].PointIndicies);

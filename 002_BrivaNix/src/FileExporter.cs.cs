@@ -41,8 +41,8 @@ namespace BrivaNix
         }
 
         /// <summary>
-        /// The mesh argument is not used: the first mesh in SceneGraph.Instance is always the one
-        /// exported, and an empty mesh list throws before any work starts.
+        /// The given mesh is the one exported; an empty mesh list in SceneGraph.Instance throws
+        /// before any work starts.
         /// </summary>
         public static void ExportMeshThreaded(Mesh mesh, ExportFileType type, string filePath)
         {
@@ -53,13 +53,15 @@ namespace BrivaNix
             FuncAsIMFTask task = new FuncAsIMFTask((ct) => {
                 string fileNameWithoutExt = Path.GetFileNameWithoutExtension(filePath);
                 Scene scene = ConvertMFSceneGraphToAssimpSceneGraph(mesh, fileNameWithoutExt, out Bitmap texture); //Bevel only exports meshes of the scene graph, so the check above throws when it holds none
+                // The texture and the context below are disposed however the export ends.
+                using Bitmap textureImage = texture;
 
                 // A cancellation checkpoint after the costly conversion and before any file is
                 // written, so a stop leaves nothing on disk.
                 ct.ThrowIfCancellationRequested();
 
                 // Create a new AssimpContext instance
-                AssimpContext aiContext = new AssimpContext();
+                using AssimpContext aiContext = new AssimpContext();
 
                 string exportFormatDesc;
                 // Cleared for the ASCII formats PLY and STL, which take no texture file, so no

@@ -263,10 +263,9 @@ namespace BrivaNix
             }
             remove
             {
-                RemoveOnPropertyChanged(value);
-                // Removing a handler that was never added still decrements the count, which can
-                // take it below zero so it never reaches zero again.
-                m_numListeners--;
+                // Only a handler that was actually removed lowers the count.
+                if (RemoveOnPropertyChanged(value))
+                    m_numListeners--;
 
                 // Remove event handler if nobody listens anymore
                 if (m_numListeners == 0 && m_observerRegistered)
@@ -296,7 +295,7 @@ namespace BrivaNix
                 newHandler = (EventHandler<ObservablePropertyEventArgs>)Delegate.Combine(prevHandler, handler);
             } while (System.Threading.Interlocked.CompareExchange(ref m_propertyChanged, newHandler, prevHandler) != prevHandler);
         }
-        private void RemoveOnPropertyChanged(EventHandler<ObservablePropertyEventArgs> handler)
+        private bool RemoveOnPropertyChanged(EventHandler<ObservablePropertyEventArgs> handler)
         {
             EventHandler<ObservablePropertyEventArgs> prevHandler;
             EventHandler<ObservablePropertyEventArgs> newHandler;
@@ -305,6 +304,7 @@ namespace BrivaNix
                 prevHandler = m_propertyChanged;
                 newHandler = (EventHandler<ObservablePropertyEventArgs>)Delegate.Remove(prevHandler, handler);
             } while (System.Threading.Interlocked.CompareExchange(ref m_propertyChanged, newHandler, prevHandler) != prevHandler);
+            return newHandler != prevHandler;
         }
 
         private void OnPropertyChangedNative(ObservableProperty kind)
@@ -329,10 +329,7 @@ namespace BrivaNix
             Action raise = () =>
             {
                 // The null check lets the callback run safely when every listener has gone.
-                if (m_propertyChanged != null)
-                {
-                    m_propertyChanged(this, new ObservablePropertyEventArgs(kind));
-                }
+                m_propertyChanged?.Invoke(this, new ObservablePropertyEventArgs(kind));
             };
             // On the dispatcher's own thread the handlers run at once: Mono's Invoke runs them
             // but never returns.

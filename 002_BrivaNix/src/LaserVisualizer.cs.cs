@@ -41,7 +41,8 @@ namespace BrivaNix
             }
 
             var fullSizeRect = new Rectangle(0, 0, imageInOut.Width, imageInOut.Height);
-            var bdata = imageInOut.LockBits(fullSizeRect, ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            // imageInOut is read as well as written, so its pixels come with the lock.
+            var bdata = imageInOut.LockBits(fullSizeRect, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
             var bdataLaserA = imageLaserA.LockBits(fullSizeRect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             BitmapData bdataLaserB = null;
             if (imageLaserB != null)
@@ -55,16 +56,17 @@ namespace BrivaNix
 
             // The call shape follows which images are present: laser B decides whether the second
             // point set is passed, and alternate A decides whether both alternates are. Passing
-            // pointsl2 without imageLaserB leaves it unused.
+            // pointsl2 without imageLaserB leaves it unused; a missing pointsl2 or alternate B is
+            // passed as empty.
             if (bdataLaserB == null)
                 LaserVisualizer_DrawPoints(fullSizeRect.Width, fullSizeRect.Height, bdata.Scan0, false,
                     sharedBufPoints1.Handle, sharedBufPoints1.Count, bdataLaserA.Scan0, IntPtr.Zero, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             else if (bdataLaserAAlt == null)
                 LaserVisualizer_DrawPoints(fullSizeRect.Width, fullSizeRect.Height, bdata.Scan0, false,
-                    sharedBufPoints1.Handle, sharedBufPoints1.Count, bdataLaserA.Scan0, sharedBufPoints2.Handle, sharedBufPoints2.Count, bdataLaserB.Scan0, IntPtr.Zero, IntPtr.Zero);
+                    sharedBufPoints1.Handle, sharedBufPoints1.Count, bdataLaserA.Scan0, sharedBufPoints2?.Handle ?? IntPtr.Zero, sharedBufPoints2?.Count ?? 0, bdataLaserB.Scan0, IntPtr.Zero, IntPtr.Zero);
             else
                 LaserVisualizer_DrawPoints(fullSizeRect.Width, fullSizeRect.Height, bdata.Scan0, false,
-                    sharedBufPoints1.Handle, sharedBufPoints1.Count, bdataLaserA.Scan0, sharedBufPoints2.Handle, sharedBufPoints2.Count, bdataLaserB.Scan0, bdataLaserAAlt.Scan0, bdataLaserBAlt.Scan0);
+                    sharedBufPoints1.Handle, sharedBufPoints1.Count, bdataLaserA.Scan0, sharedBufPoints2?.Handle ?? IntPtr.Zero, sharedBufPoints2?.Count ?? 0, bdataLaserB.Scan0, bdataLaserAAlt.Scan0, bdataLaserBAlt?.Scan0 ?? IntPtr.Zero);
 
             // Buffers and locks are released only on a normal return; an exception in the native
             // call leaves the bitmaps locked.

@@ -17,6 +17,10 @@ internal sealed class ObserverBinding : SharedObject
 
     public delegate void ObservableCallback(BrivaNix.ObservableProperty type);
 
+    // Native code holds only the function pointer, so each delegate is kept here until its
+    // registration is removed.
+    private static readonly System.Collections.Generic.Dictionary<string, ObservableCallback> s_callbacks = new System.Collections.Generic.Dictionary<string, ObservableCallback>();
+
     /// <summary>
     /// The Guid becomes the identifier string, so passing the same Guid to Unsubscribe reaches the
     /// same registration.
@@ -24,6 +28,7 @@ internal sealed class ObserverBinding : SharedObject
     public void Subscribe(System.Guid id, ObservableCallback callback)
     {
         // The delegate is passed to native code as a function pointer.
+        lock (s_callbacks) s_callbacks[id.ToString()] = callback;
         GraphicObserver_RegisterCallback(this._object, id.ToString(),
             Marshal.GetFunctionPointerForDelegate(callback));
     }
@@ -31,5 +36,6 @@ internal sealed class ObserverBinding : SharedObject
     public void Unsubscribe(System.Guid id)
     {
         GraphicObserver_UnregisterCallback(this._object, id.ToString());
+        lock (s_callbacks) s_callbacks.Remove(id.ToString());
     }
 }

@@ -44,10 +44,10 @@ namespace BrivaNix
 
             using (var ms = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
-                // The stream is disposed on leaving the using block, but GDI+ keeps reading from a
-                // stream-backed Bitmap. Disposing it first can break later use of the image.
-                Bitmap tmp = new Bitmap(ms);
-                img = tmp;
+                // GDI+ keeps reading from a stream-backed Bitmap, so the image is copied before the
+                // stream is disposed on leaving the using block.
+                using (Bitmap tmp = new Bitmap(ms))
+                    img = new Bitmap(tmp);
             }
             return img;
         }

@@ -38,10 +38,16 @@ namespace BrivaNix
         public BrivaNixErrorCode Join()
         {
             stopped = true;
-            var ret = DoTexture(ms, pointClouds);
-            tb = null;
-            MFTaskManager.UnregisterTask(this);
-            return ret;
+            try
+            {
+                return DoTexture(ms, pointClouds);
+            }
+            finally
+            {
+                // Unregistered even when DoTexture throws, since Stop no longer does it.
+                tb = null;
+                MFTaskManager.UnregisterTask(this);
+            }
         }
 
 
@@ -122,7 +128,7 @@ namespace BrivaNix
 
                 // Raw image bytes are copied straight into a 24-bit bitmap, so Image must be laid
                 // out to match its stride, or the copy overruns or skews.
-                var rgbImage = new Bitmap(actualImages[i].Width, actualImages[i].Height, PixelFormat.Format24bppRgb);
+                using var rgbImage = new Bitmap(actualImages[i].Width, actualImages[i].Height, PixelFormat.Format24bppRgb);
                 var bitmapData = rgbImage.LockBits(new Rectangle(0, 0, rgbImage.Width, rgbImage.Height),
                     ImageLockMode.WriteOnly, rgbImage.PixelFormat);
                 System.Runtime.InteropServices.Marshal.Copy(actualImages[i].Image, 0, bitmapData.Scan0,

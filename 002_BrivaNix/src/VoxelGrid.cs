@@ -75,9 +75,10 @@ namespace BrivaNix
             m_top = float.MinValue;
             m_far = float.MinValue;
 
-            // Unlike the constructor, this loop has no null check, so a null entry throws here.
+            // Null entries are skipped, as in the constructor.
             foreach (var p in points)
             {
+                if (p == null) continue;
                 var pos = p.Position;
                 if(pos == OpenTK.Vector3.Zero) continue;
 

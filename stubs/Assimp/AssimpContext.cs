@@ -11,8 +11,15 @@ using System.Text;
 
 namespace Assimp
 {
-    public class AssimpContext
+    public class AssimpContext : IDisposable
     {
+        /// <summary>
+        /// The stand-in holds no native resources.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         /// <summary>
         /// Returns false for an unknown format or a file that can't be written.
         /// </summary>
