@@ -151,6 +151,12 @@ namespace Tests
             Assert.Equal(before.Length, after.Length, 2);
             Assert.Equal(0, Vector2.Dot(before, after) / before.LengthSquared, 3);
             Assert.Equal(0, Vector3.Dot(start.CameraNormal, turned.CameraNormal), 3);
+
+            // A level bed has no tilt to remove.
+            calibration.BedNormal = calibration.LeadScrewNormal = Vector3.UnitY;
+            lift = calibration.BuildImageWithCameraInfo(new byte[6], 2, 1, Angle.Zero, 10).CameraPosition
+                - calibration.BuildImageWithCameraInfo(new byte[6], 2, 1, Angle.Zero, 0).CameraPosition;
+            Assert.True((lift - new Vector3(0, 10, 0)).Length < 1e-3, lift.ToString());
         }
     }
 }

@@ -66,7 +66,9 @@ namespace FENVOTRO.Scanner
 			ret.AppendLine($"Lead Screw Normal:{LeadScrewNormal}");
 			ret.AppendLine($"Camera Intrinsics:{Intrinsics}");
 			ret.AppendLine($"Camera Distortion:{Distortion}");
-			ret.AppendLine("Fx\tFy\tCx\tCy");
+			// Header columns must match the value order below: four intrinsics, eight distortion
+			// terms, bed origin and normal, an empty B column, lead screw normal, then both lasers.
+			ret.AppendLine("Fx\tFy\tCx\tCy\tK1\tK2\tP1\tP2\tK3\tK4\tK5\tK6\tX\tY\tZ\tBnX\tBnY\tBnZ\tB\tDnX\tDnY\tDnZ\tL1X\tL1Y\tL1Z\tL1nX\tL1nY\tL1nZ\tL2X\tL2Y\tL2Z\tL2nX\tL2nY\tL2nZ");
 			ret.Append(Intrinsics[0, 0]);
 			ret.Append('\t');
 			ret.Append(Intrinsics[1, 1]);
@@ -74,17 +76,12 @@ namespace FENVOTRO.Scanner
 			ret.Append(Intrinsics[0, 2]);
 			ret.Append('\t');
 			ret.Append(Intrinsics[1, 2]);
-			// Header columns must match the value order below: four intrinsics, eight distortion
-			// terms, bed origin and normal, lead screw normal, then both lasers.
-			ret.Append("\tK1\tK2\tP1\tP2\tK3\tK4\tK5\tK6\tX\tY\tZ\tBnX\tBnY\tBnZ\tB\tDnX\tDnY\tDnZ\tL1X\tL1Y\tL1Z\tL1nX\tL1nY\tL1nZ\tL2X\tL2Y\tL2Z\tL2nX\tL2nY\tL2nZ");
+			ret.Append('\t');
             for (int i = 0; i < Distortion.Cols; i++)
             {
 				ret.Append((double)Distortion[i]);
 				ret.Append('\t');
             }
-			// The distortion loop already ends with a tab, so this extra tab leaves one empty
-			// column before the bed origin.
-			ret.Append('\t');
             ret.Append(BedOrigin.X);
 			ret.Append('\t');
 			ret.Append(BedOrigin.Y);
@@ -96,6 +93,8 @@ namespace FENVOTRO.Scanner
 			ret.Append(BedNormal.Y);
 			ret.Append('\t');
 			ret.Append(BedNormal.Z);
+			// This extra tab leaves the B column empty.
+			ret.Append('\t');
 			ret.Append('\t');
 			ret.Append(LeadScrewNormal.X);
 			ret.Append('\t');
@@ -127,7 +126,6 @@ namespace FENVOTRO.Scanner
 			ret.Append('\t');
 			ret.Append(Laser2Normal.Z);
 			ret.AppendLine();
-			ret.AppendLine("Fx\tFy\tCx\tCy");
 			return ret.ToString();
 		}
 		public bool IsValid
@@ -211,9 +209,10 @@ namespace FENVOTRO.Scanner
 			//Remove any tilt in the bed normal
 			float rotationAngle = (float)Math.Acos(Vector3.Dot(BedNormal, Vector3.UnitY));
 			// The axis is the cross of BedNormal with +Y, so when BedNormal is already +Y the axis
-			// is zero and the angle is zero. Dot with UnitY equals the cosine only if BedNormal
-			// has unit length; values outside [-1, 1] make Acos return NaN.
-			Matrix3 bedNormalizeRotation = Matrix3.CreateFromAxisAngle(Vector3.Cross(BedNormal, Vector3.UnitY), rotationAngle);
+			// is zero and there is no tilt to remove. Dot with UnitY equals the cosine only if
+			// BedNormal has unit length; values outside [-1, 1] make Acos return NaN.
+			Vector3 tiltAxis = Vector3.Cross(BedNormal, Vector3.UnitY);
+			Matrix3 bedNormalizeRotation = tiltAxis == Vector3.Zero ? Matrix3.Identity : Matrix3.CreateFromAxisAngle(tiltAxis, rotationAngle);
 			cameraOriginRelativeToBed = Vector3.Transform(cameraOriginRelativeToBed, bedNormalizeRotation);
 			cameraNormalRelativeToBed = Vector3.Transform(cameraNormalRelativeToBed, bedNormalizeRotation);
 			cameraUpRelativeToBed = Vector3.Transform(cameraUpRelativeToBed, bedNormalizeRotation);

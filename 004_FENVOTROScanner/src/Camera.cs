@@ -207,6 +207,9 @@ namespace FENVOTRO.Scanner
                 // Any graph, pin, grabber or device object left from an earlier attempt is
                 // released before enumeration starts again.
                 CleanupCOMReferences();
+                // The sensor count and the driver are checked again on each attempt.
+                _tooManyCameras = false;
+                _wrongDriver = false;
 
                 // collect all camera devices
                 _videoInputDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
@@ -241,7 +244,7 @@ namespace FENVOTRO.Scanner
                     {
                         CameraDriver driver = UsbDriverDetection.Driver();
                         // With the Windows driver the camera is flagged and left unopened, and
-                        // _wrongDriver stays set like _tooManyCameras.
+                        // _wrongDriver stays set like _tooManyCameras until the next attempt.
                         if (driver == CameraDriver.Windows)
                         {
                             _wrongDriver = true;
@@ -372,10 +375,9 @@ namespace FENVOTRO.Scanner
             // SetFormat fails.
             int result = stream.SetFormat(mediaType);
             Marshal.FreeCoTaskMem(TaskMemPointer);
-            DsError.ThrowExceptionForHR(result);
-
-            // This line is not reached when SetFormat fails, because the throw happens first.
+            // The media type is freed before the check as well.
             DsUtils.FreeAMMediaType(mediaType);
+            DsError.ThrowExceptionForHR(result);
         }
         void SetupWithCurrentCapabilities()
         {
@@ -387,6 +389,9 @@ namespace FENVOTRO.Scanner
             _whiteBalanceRange = DoGetSetting(VideoProcAmpProperty.WhiteBalance);
             _sharpnessRange = DoGetSetting(VideoProcAmpProperty.Sharpness);
             _saturationRange = DoGetSetting(VideoProcAmpProperty.Saturation);
+            _hueRange = DoGetSetting(VideoProcAmpProperty.Hue);
+            _colorEnableRange = DoGetSetting(VideoProcAmpProperty.ColorEnable);
+            _gammaRange = DoGetSetting(VideoProcAmpProperty.Gamma);
         }
 
         /// <summary>
@@ -820,11 +825,13 @@ namespace FENVOTRO.Scanner
             _latency = 0;
             // Rows are copied last-to-first, so the bottom-up DIB from the grabber lands top-down
             // in buffer. buffer must hold at least BufferSize bytes.
-            for (int iter = 0; iter < BufferSize; iter += _bufferSize)
+            // The lock holds off BufferCB's swap, so all rows come from one frame.
+            lock (_getframeLock)
             {
-                // The front buffer is read without a lock, so a swap in BufferCB during the copy
-                // can mix rows from two frames.
-                Marshal.Copy(IntPtr.Add(_bmpSwapFront, BufferSize - iter - _bufferSize), buffer, iter, _bufferSize);
+                for (int iter = 0; iter < BufferSize; iter += _bufferSize)
+                {
+                    Marshal.Copy(IntPtr.Add(_bmpSwapFront, BufferSize - iter - _bufferSize), buffer, iter, _bufferSize);
+                }
             }
         }
 
@@ -987,11 +994,14 @@ namespace FENVOTRO.Scanner
 
             //swap fb <-> bb
 
-            IntPtr bmpswap = _bmpSwapFront;
             // After the swap the new frame is the front buffer, and the old front buffer becomes
             // the target for the next callback.
-            _bmpSwapFront = _bmpSwapBack;
-            _bmpSwapBack = bmpswap;
+            lock (_getframeLock)
+            {
+                IntPtr bmpswap = _bmpSwapFront;
+                _bmpSwapFront = _bmpSwapBack;
+                _bmpSwapBack = bmpswap;
+            }
 
             EventHandler handler = NewImageAvailable;
             if (handler != null)

@@ -32,9 +32,12 @@ namespace FENVOTRO.Scanner
 			ManagementObject device = null;
 			// Stays Unknown when no device matches, including when the query returns nothing.
 			CameraDriver driver = CameraDriver.Unknown;
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher(EmbeddedResources.GetString(-1531160264), EmbeddedResources.GetString(-1531160278));
-			foreach (ManagementObject item in searcher.Get())
+			// The searcher, its results and each device are disposed however the search ends.
+			using ManagementObjectSearcher searcher = new ManagementObjectSearcher(EmbeddedResources.GetString(-1531160264), EmbeddedResources.GetString(-1531160278));
+			using ManagementObjectCollection devices = searcher.Get();
+			foreach (ManagementObject item in devices)
 			{
+				using ManagementObject current = item;
 				// Devices without a class GUID are skipped before any other property is read.
 				device = item;
 				if (device[EmbeddedResources.GetString(-1531160306)] == null)
