@@ -53,7 +53,7 @@ namespace FENVOTRO.Util.Bevel
 
 			// Load mesh in unmanaged memory
 			var faceBuffer = new SharedBufferTriangle();
-			faceBuffer.Load(faces, false);
+			faceBuffer.Load(faces, flipFaces);
 
 			var vertexBuffer = new SharedBufferPoint3D();
 			vertexBuffer.Load(vertices);
@@ -61,7 +61,7 @@ namespace FENVOTRO.Util.Bevel
 			// UVs and texture ids are read from the same face list, so their counts follow the
 			// faces.
 			var uvBuffer = new SharedBufferUVs();
-			uvBuffer.Load(faces, false);
+			uvBuffer.Load(faces, flipFaces);
 
 			var textureBuffer = new SharedBufferTextureId();
 			textureBuffer.Load(faces);

@@ -35,6 +35,9 @@ namespace FENVOTRO.Util.Bevel
 				meshName,
 				textureNames.ToArray(),
 				textureNames.Count);
+
+			// The native mesh was only needed for the export.
+			Mesh.Delete(mesh);
 		}
 	}
 }
