@@ -3,7 +3,7 @@ using FENVOTRO.Util;
 namespace App.Resources
 {
     /// <summary>
-    /// The app's hidden strings, handed on to EmbeddedResources; nothing is decoded here.
+    /// The app's hidden strings, looked up through EmbeddedResources.
     /// </summary>
     public static class Localizer
     {

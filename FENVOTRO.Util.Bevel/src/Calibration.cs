@@ -81,7 +81,7 @@ namespace FENVOTRO.Util.Bevel
 		private static extern IntPtr CameraIntrinsicsWrapper_Load(IntPtr intrinsics, int count);
 
 		[DllImport("BevelComponents.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, ExactSpelling = true)]
-		public static extern void CameraIntrinsics_Delete(IntPtr frameVec);
+		public static extern void CameraIntrinsics_Delete(IntPtr intrinsics);
 
 		/// <summary>
 		/// The native side receives the handle together with the number of cameras, not the number

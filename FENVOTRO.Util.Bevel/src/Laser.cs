@@ -84,7 +84,7 @@ namespace FENVOTRO.Util.Bevel
 			int width,
 			int height)
 		{
-			// This return is required: taking &uselessMax[0] on an empty array would throw
+			// This return is required: taking &maxCoordinates[0] on an empty array would throw
 			// IndexOutOfRangeException.
 			if (maxPixels.Count == 0)
 				return new Position2D[0];
@@ -92,19 +92,19 @@ namespace FENVOTRO.Util.Bevel
 			var data = Marshal.AllocHGlobal(pixels.Length);
 			Marshal.Copy(pixels, 0, data, pixels.Length);
 
-			var uselessMax = new float[maxPixels.Count * 2];
+			var maxCoordinates = new float[maxPixels.Count * 2];
 			for (i = 0; i < maxPixels.Count; i++)
 			{
 				var p = maxPixels[i];
 				// A null entry becomes a NaN pair, so entry i still lines up with maxPixels[i].
-				uselessMax[2 * i] = p?.X ?? float.NaN;
-				uselessMax[2 * i + 1] = p?.Y ?? float.NaN;
+				maxCoordinates[2 * i] = p?.X ?? float.NaN;
+				maxCoordinates[2 * i + 1] = p?.Y ?? float.NaN;
 			}
 
 			int count = 0;
 			float* outBuffer;
 			// The array is pinned only for the duration of the native call.
-			fixed (float* maxes = &uselessMax[0])
+			fixed (float* maxes = &maxCoordinates[0])
 			{
 				count = Laser.BlaisRioux(
 					maxes,

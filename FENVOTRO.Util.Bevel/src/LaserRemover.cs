@@ -82,7 +82,7 @@ namespace FENVOTRO.Util.Bevel
 			// until the unlock that follows the native call.
 			BitmapData data = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
 
-			/// Run one iteration of the PMD algorithm
+			// Run one iteration of the PMD algorithm
 			LaserRemover_ProcessNewFrame(laserRemover, data.Scan0, bmp.Width, bmp.Height, mesh, cameraPath);
 
 			bmp.UnlockBits(data);

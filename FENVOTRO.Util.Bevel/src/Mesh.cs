@@ -17,7 +17,7 @@ namespace FENVOTRO.Util.Bevel
 		/// <param name="uvs"></param>
 		/// <param name="uvCount"></param>
 		/// <param name="textureId"></param>
-		/// <param name="truCount"></param>
+		/// <param name="textureIdCount"></param>
 		/// <returns>Handle to a mesh internally allocated to a temp buffer</returns>
 		[DllImport("BevelComponents.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, ExactSpelling = true)]
 		private static extern IntPtr Mesh_LoadMesh(
@@ -28,7 +28,7 @@ namespace FENVOTRO.Util.Bevel
 			IntPtr uvs,
 			int uvCount,
 			IntPtr textureId,
-			int truCount);
+			int textureIdCount);
 
 		/// <summary>
 		/// Deletes the temp internal mesh

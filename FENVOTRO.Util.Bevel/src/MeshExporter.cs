@@ -14,7 +14,7 @@ namespace FENVOTRO.Util.Bevel
 			string outputFolder,
 			string meshName,
 			string[] textureNames,
-			int texturecount);
+			int textureCount);
 
 		/// <summary>
 		/// Use a .NET API to extract the data from an internal .NET list to a unamagedpointer, to be able to pass these
@@ -28,7 +28,7 @@ namespace FENVOTRO.Util.Bevel
 			// native memory first.
 			var mesh = Mesh.Load(vertices, faces, false);
 
-			/// Use mesh exporter
+			// Use mesh exporter
 			MeshExporter_ExportObj(
 				mesh, 
 				outputFolder, 

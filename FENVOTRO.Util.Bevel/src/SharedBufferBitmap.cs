@@ -5,9 +5,9 @@ using System.Drawing.Imaging;
 
 namespace FENVOTRO.Util.Bevel
 {
-	public class SharedBufferBitmap : SharedBuffer<System.Drawing.Bitmap, IntPtr>
+	public class SharedBufferBitmap : SharedBuffer<Bitmap, IntPtr>
 	{
-		private System.Drawing.Bitmap[] bmps;
+		private Bitmap[] bmps;
 		private BitmapData[] bmpData;
 
 		#region SharedBuffer's abstract method implementation

@@ -207,7 +207,7 @@ namespace scene
 		return No_Error;
 	}
 
-	// Mono on Linux can't marshal this (NOTES.md); it is Windows' SAFEARRAY of one dimension.
+	// Mono on Linux can't marshal this; it is Windows' SAFEARRAY of one dimension.
 	struct SafeArray
 	{
 		uint16_t dimensions, features;

@@ -12,10 +12,10 @@ namespace FENVOTRO.Util
     [DebuggerDisplay("{_degrees}°")]
     public struct Angle : IEquatable<Angle>, IComparable<Angle>
     {
-        private double dp;
-        private Angle(double a)
+        private double _degrees;
+        private Angle(double degrees)
         {
-            dp = a;
+            _degrees = degrees;
         }
 
         public static readonly Angle Zero    = Angle.Deg( 0 );
@@ -26,8 +26,8 @@ namespace FENVOTRO.Util
         public static readonly Angle MinValue = Angle.Deg( double.MinValue );
         public static readonly Angle MaxValue = Angle.Deg( double.MaxValue );
 
-        public double Degrees => dp;
-        public double Radians => Deg2Rad(dp);
+        public double Degrees => _degrees;
+        public double Radians => Deg2Rad(_degrees);
         public static Angle Deg(double degrees) => new Angle(degrees);
         public static Angle Rad(double radians) => new Angle(Angle.Rad2Deg(radians));
 
@@ -38,15 +38,15 @@ namespace FENVOTRO.Util
         /// angle, unlike a plain double ==.
         /// </summary>
         public bool IsZero => this == Zero;
-        public Angle Abs => Angle.Deg(Math.Abs(dp));
+        public Angle Abs => Angle.Deg(Math.Abs(_degrees));
         /// <summary>
         /// This folds any angle into [0, 360). For example, -30 gives (-30 + 360) % 360 = 330, and
         /// 725 gives (5 + 360) % 360 = 5.
         /// </summary>
-        public Angle Wrapped => Angle.Deg((dp % 360 + 360) % 360);
-        public int Sign => Math.Sign(dp);
+        public Angle Wrapped => Angle.Deg((_degrees % 360 + 360) % 360);
+        public int Sign => Math.Sign(_degrees);
 
-        public Angle AbsDiff(Angle other) => Deg(Math.Abs(other.Degrees - this.dp));
+        public Angle AbsDiff(Angle other) => Deg(Math.Abs(other.Degrees - _degrees));
 
         /// <summary>
         /// Throws InvalidOperationException when called with no arguments, as LINQ Max and Min do
@@ -63,18 +63,18 @@ namespace FENVOTRO.Util
         #region Equatable
 
         /// <summary><see cref="IComparable{T}.CompareTo(T)"/></summary>
-        public int CompareTo(Angle other) => this.dp.CompareTo(other.dp);
+        public int CompareTo(Angle other) => _degrees.CompareTo(other._degrees);
 
-        public override string ToString() => this.dp.ToString();
-        public string ToString(string formatString, CultureInfo cultureInfo) => this.dp.ToString(formatString, cultureInfo);
+        public override string ToString() => _degrees.ToString();
+        public string ToString(string formatString, CultureInfo cultureInfo) => _degrees.ToString(formatString, cultureInfo);
 
         /// <summary><see cref="IEquatable{T}.Equals(T)"/></summary>
-        public bool Equals(Angle other) => this.CompareTo(other) == 0;
+        public bool Equals(Angle other) => CompareTo(other) == 0;
 
         #region Overrides of ValueType
 
         public override bool Equals(object other) { if (other == null || GetType() != other.GetType()) return false; return CompareTo((Angle)other) == 0; }
-        public override int GetHashCode() => dp.GetHashCode();
+        public override int GetHashCode() => _degrees.GetHashCode();
 
         #endregion
 
@@ -91,18 +91,18 @@ namespace FENVOTRO.Util
         public static bool operator >=( Angle x, Angle y ) { return x.CompareTo( y ) >= 0; }
         public static bool operator <=( Angle x, Angle y ) { return x.CompareTo( y ) <= 0; }
 
-        public static Angle operator +( Angle x, Angle y ) { return new Angle( x.dp + y.dp ); }
-        public static Angle operator -( Angle x, Angle y ) { return new Angle( x.dp - y.dp ); }
-        public static Angle operator -( Angle a ) { return new Angle( -a.dp ); }
+        public static Angle operator +( Angle x, Angle y ) { return new Angle( x._degrees + y._degrees ); }
+        public static Angle operator -( Angle x, Angle y ) { return new Angle( x._degrees - y._degrees ); }
+        public static Angle operator -( Angle a ) { return new Angle( -a._degrees ); }
 
-        public static Angle operator *( Angle a, double x ) { return new Angle( a.dp * x ); }
-        public static Angle operator *( double x, Angle a ) { return new Angle( a.dp * x ); }
+        public static Angle operator *( Angle a, double x ) { return new Angle( a._degrees * x ); }
+        public static Angle operator *( double x, Angle a ) { return new Angle( a._degrees * x ); }
 
         /// <summary>The ratio of two angles as scalar</summary>
-        public static double operator /( Angle x, Angle y ) { return x.dp / y.dp; }
+        public static double operator /( Angle x, Angle y ) { return x._degrees / y._degrees; }
 
         /// <summary>return: angle</summary>
-        public static Angle operator /( Angle a, double x ) { return new Angle( a.dp / x ); }
+        public static Angle operator /( Angle a, double x ) { return new Angle( a._degrees / x ); }
 
         #endregion
     }

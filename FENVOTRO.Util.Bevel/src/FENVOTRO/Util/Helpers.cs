@@ -21,8 +21,7 @@ namespace FENVOTRO.Util
 	}
 
 	/// <summary>
-	/// The program's hidden strings. They stay hidden here: each id gives a placeholder that names
-	/// it, and nothing is decoded.
+	/// The program's hidden strings: each id gives a placeholder that names it.
 	/// </summary>
 	public static class EmbeddedResources
 	{
