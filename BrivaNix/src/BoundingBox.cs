@@ -23,7 +23,6 @@ namespace BrivaNix
             private set
             {
                 this.min = value;
-                return;
             }
         }
 
@@ -36,7 +35,6 @@ namespace BrivaNix
             private set
             {
                 this.max = value;
-                return;
             }
         }
 
@@ -68,7 +66,7 @@ namespace BrivaNix
             }
         }
 
-        private FENVOTRO.Util.Primitives.Point3D min;
-        private FENVOTRO.Util.Primitives.Point3D max;
+        private Point3D min;
+        private Point3D max;
     }
 }

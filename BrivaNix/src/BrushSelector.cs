@@ -36,13 +36,8 @@ namespace BrivaNix
     private List<List<Tuple<Point3D, PointStatus>>> ptStatusCache = new List<List<Tuple<Point3D, PointStatus>>>();
 
     private List<VoxelGrid> _voxelGrids = new List<VoxelGrid>();
-    private EventHandler _brushModeChanged;
 
-    public event EventHandler BrushModeChanged
-    {
-      add => _brushModeChanged = (EventHandler)Delegate.Combine(_brushModeChanged, value);
-      remove => _brushModeChanged = (EventHandler)Delegate.Remove(_brushModeChanged, value);
-    }
+    public event EventHandler BrushModeChanged;
 
     bool _pointStatusUpdateOn = false;
 
@@ -98,7 +93,7 @@ namespace BrivaNix
         // The cache is refreshed here so the next SelectAt works on current points.
         UpdateCache();
 
-        _brushModeChanged?.Invoke(this, EventArgs.Empty);
+        BrushModeChanged?.Invoke(this, EventArgs.Empty);
       }
     }
 
@@ -218,11 +213,11 @@ namespace BrivaNix
 
       UpdateCache();
 
-      this._projMat = projectionMatrix;
-      this._invProjMat = Matrix4.Invert(projectionMatrix);
-      this._viewMat = viewMatrix;
-      this._invViewMat = Matrix4.Invert(viewMatrix);
-      this._cameraPos = glCameraPosition;
+      _projMat = projectionMatrix;
+      _invProjMat = Matrix4.Invert(projectionMatrix);
+      _viewMat = viewMatrix;
+      _invViewMat = Matrix4.Invert(viewMatrix);
+      _cameraPos = glCameraPosition;
 
       List<List<int>> currentSelection = SelectAt(x, y, (float)screenW, (float)screenH, _brushRadius);
 
@@ -239,7 +234,7 @@ namespace BrivaNix
           return;
       }
 
-      for (int i = 0; i < _pointClouds.Count(); i++)
+      for (int i = 0; i < _pointClouds.Count; i++)
       {
         if (currentSelection[i].Count <= 0)
           continue;

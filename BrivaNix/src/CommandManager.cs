@@ -12,18 +12,8 @@ namespace BrivaNix
     #region C# Wrapper
     public static readonly CommandManager Instance = new CommandManager();
 
-    private EventHandler<UndoRedoEventArgs> _undoExecuted;
-    private EventHandler<UndoRedoEventArgs> _redoExecuted;
-    public event EventHandler<UndoRedoEventArgs> UndoExecuted
-    {
-      add => _undoExecuted = (EventHandler<UndoRedoEventArgs>)Delegate.Combine(_undoExecuted, value);
-      remove => _undoExecuted = (EventHandler<UndoRedoEventArgs>)Delegate.Remove(_undoExecuted, value);
-    }
-    public event EventHandler<UndoRedoEventArgs>  RedoExecuted
-    {
-      add => _redoExecuted = (EventHandler<UndoRedoEventArgs>)Delegate.Combine(_redoExecuted, value);
-      remove => _redoExecuted = (EventHandler<UndoRedoEventArgs>)Delegate.Remove(_redoExecuted, value);
-    }
+    public event EventHandler<UndoRedoEventArgs> UndoExecuted;
+    public event EventHandler<UndoRedoEventArgs> RedoExecuted;
 
     public UpdateCleaningSlider UpdateCropRadiusSlider;
     public UpdateCleaningSlider UpdateCropTopSlider;
@@ -75,7 +65,7 @@ namespace BrivaNix
       // The code is read before the event fires, so listeners can act on what kind of command was
       // undone. An unknown code throws before any listener runs.
       BrivaNixCommandReturnCode code = CommandResult.ReadCommandCode(result);
-      _undoExecuted?.Invoke(this, new UndoRedoEventArgs(code));
+      UndoExecuted?.Invoke(this, new UndoRedoEventArgs(code));
 
       // Only UI-bearing results get the subclass exposing the crop and auto-clean values. The
       // caller owns the returned object and must dispose it.
@@ -90,7 +80,7 @@ namespace BrivaNix
       IntPtr result = CommandManager_Redo();
 
       BrivaNixCommandReturnCode code = CommandResult.ReadCommandCode(result);
-      _redoExecuted?.Invoke(this, new UndoRedoEventArgs(code));
+      RedoExecuted?.Invoke(this, new UndoRedoEventArgs(code));
 
       if (code == BrivaNixCommandReturnCode.CommandChangePointStatusWithUI)
         return new CommandResultWithUIValues(result);

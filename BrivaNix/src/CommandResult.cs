@@ -95,7 +95,7 @@ namespace BrivaNix
 
     #endregion
 
-    #region DLL Impots
+    #region DLL Imports
     [DllImport("BevelComponents.dll", EntryPoint = "CommandResultWithUIValues_AutoClean")]
     private static extern float CommandResultWithUIValues_AutoClean(IntPtr result);
 

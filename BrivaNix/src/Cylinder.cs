@@ -13,7 +13,7 @@ namespace BrivaNix
     private float _radius;
     private float _topHeight;
     private float _bottomHeight;
-    private Vector4 _highlightColor = new Vector4(new Vector4(0.8f, 0.8f, 0, 1));
+    private Vector4 _highlightColor = new Vector4(0.8f, 0.8f, 0, 1);
     public Cylinder(float radius, float bottomHeight, float topHeight, bool visible) : base(visible)
     {
       _radius = radius;
@@ -65,22 +65,21 @@ namespace BrivaNix
     }
 
     /// <summary>
-    /// Each step t adds 3 lines, so 16 steps make 48 lines. The names angle..angle4 hold X/Z
-    /// coordinates, not angles.
+    /// Each step t adds 3 lines, so 16 steps make 48 lines.
     /// </summary>
     private void Update()
     {
       Clear();
       for (double t = 0; t < _numLines; t++)
       {
-        float angle = _radius * (float)Math.Cos(2 * Math.PI * t / _numLines);
-        float angle2 = _radius * (float)Math.Sin(2 * Math.PI * t / _numLines);
+        float x1 = _radius * (float)Math.Cos(2 * Math.PI * t / _numLines);
+        float z1 = _radius * (float)Math.Sin(2 * Math.PI * t / _numLines);
         // At t = 15, t+1 = 16 gives the same point as t = 0, which closes the ring.
-        float angle3 = _radius * (float)Math.Cos(2 * Math.PI * (t + 1) / _numLines);
-        float angle4 = _radius * (float)Math.Sin(2 * Math.PI * (t + 1) / _numLines);
-        AddLine(new Vector3(angle, _bottomHeight, angle2), new Vector3(angle3, _bottomHeight, angle4), _highlightColor);
-        AddLine(new Vector3(angle, _topHeight, angle2), new Vector3(angle3, _topHeight, angle4), _highlightColor);
-        AddLine(new Vector3(angle, _bottomHeight, angle2), new Vector3(angle, _topHeight, angle2), _highlightColor);
+        float x2 = _radius * (float)Math.Cos(2 * Math.PI * (t + 1) / _numLines);
+        float z2 = _radius * (float)Math.Sin(2 * Math.PI * (t + 1) / _numLines);
+        AddLine(new Vector3(x1, _bottomHeight, z1), new Vector3(x2, _bottomHeight, z2), _highlightColor);
+        AddLine(new Vector3(x1, _topHeight, z1), new Vector3(x2, _topHeight, z2), _highlightColor);
+        AddLine(new Vector3(x1, _bottomHeight, z1), new Vector3(x1, _topHeight, z1), _highlightColor);
       }
     }
   }

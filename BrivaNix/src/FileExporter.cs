@@ -47,7 +47,7 @@ namespace BrivaNix
         public static void ExportMeshThreaded(Mesh mesh, ExportFileType type, string filePath)
         {
             if (SceneGraph.Instance.Meshes.Count == 0)
-                throw new Exception($"No meshes to export.");
+                throw new Exception("No meshes to export.");
             // The lambda runs inside the task, so conversion, texture saving and export all see
             // the same cancellation token.
             FuncAsIMFTask task = new FuncAsIMFTask((ct) => {
@@ -66,7 +66,7 @@ namespace BrivaNix
                 string exportFormatDesc;
                 // Cleared for the ASCII formats PLY and STL, which take no texture file, so no
                 // JPEG is written next to them.
-                bool first_lvl_info = true;
+                bool saveTexture = true;
 
                 switch (type)
                 {
@@ -81,7 +81,7 @@ namespace BrivaNix
                         // Assimp names the ASCII exporters with a trailing "a", so PLY becomes
                         // "plya" and STL becomes "stla".
                         exportFormatDesc += "a"; // because it is the ascii version
-                        first_lvl_info = false;
+                        saveTexture = false;
                         break;
 
                     case ExportFileType.DAE:
@@ -91,7 +91,7 @@ namespace BrivaNix
                         throw new Exception("Unsupported format.");
                 }
 
-                if (texture != null && first_lvl_info)
+                if (texture != null && saveTexture)
                 {
                     // The texture path has to match the "{name}.jpg" slot set in the conversion,
                     // otherwise the exported material points at a missing file.
@@ -155,7 +155,7 @@ namespace BrivaNix
 
             Scene scene = new Scene()
             {
-                RootNode = new Node(("Root"))
+                RootNode = new Node("Root")
             };
 
             var amesh = new Assimp.Mesh(name, PrimitiveType.Triangle);

@@ -29,7 +29,7 @@ namespace BrivaNix
         private static extern bool Graphic_GetVisible(IntPtr graphic);
 
         [DllImport("BevelComponents.dll")]
-        private static extern void Graphic_SetVisible(IntPtr a_handle, bool visible, bool canUndo);
+        private static extern void Graphic_SetVisible(IntPtr graphic, bool visible, bool canUndo);
 
         [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.BStr)]
@@ -63,10 +63,10 @@ namespace BrivaNix
         private static extern int Graphic_UnBind(IntPtr graphic);
 
         [DllImport("BevelComponents.dll")]
-        private static extern void Graphic_TransformChangeStart(IntPtr mesh);
+        private static extern void Graphic_TransformChangeStart(IntPtr graphic);
 
         [DllImport("BevelComponents.dll")]
-        private static extern void Graphic_TransformChangeStop(IntPtr mesh);
+        private static extern void Graphic_TransformChangeStop(IntPtr graphic);
 
         [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
         private static extern bool Graphic_IsNameValid([MarshalAs(UnmanagedType.LPWStr)] string name);
@@ -158,8 +158,7 @@ namespace BrivaNix
         #region Object Identity
         public override bool Equals(object obj)
         {
-            Graphic other;
-            if ((other = obj as Graphic) == null)
+            if (!(obj is Graphic other))
                 return false;
 
             // Both the native pointer and the UID have to match; GetHashCode is not overridden to
@@ -361,7 +360,7 @@ namespace BrivaNix
             }
         }
 
-        public new void Dispose()
+        public void Dispose()
         {
             Dispose(true);
             GC.SuppressFinalize(this);

@@ -18,7 +18,7 @@ namespace BrivaNix
         /// <summary>
         /// Starts true so the first BindBuffers uploads data, even for an empty list.
         /// </summary>
-        bool m_dartyRegion = true;
+        bool m_dirtyRegion = true;
 
         bool m_visible;
 
@@ -51,7 +51,7 @@ namespace BrivaNix
         {
             m_vertices.Clear();
             m_colours.Clear();
-            m_dartyRegion = true;
+            m_dirtyRegion = true;
         }
 
         public void AddLine(Vector3 A, Vector3 B, Vector4 colour)
@@ -62,7 +62,7 @@ namespace BrivaNix
             // the same length.
             m_colours.Add(colour);
             m_colours.Add(colour);
-            m_dartyRegion = true;
+            m_dirtyRegion = true;
         }
 
         public void AddLine(FENVOTRO.Util.Primitives.Point3D A, FENVOTRO.Util.Primitives.Point3D B, Vector4 colour)
@@ -71,7 +71,7 @@ namespace BrivaNix
             m_vertices.Add(B.toVector3);
             m_colours.Add(colour);
             m_colours.Add(colour);
-            m_dartyRegion = true;
+            m_dirtyRegion = true;
         }
 
         public int LineCount
@@ -115,7 +115,7 @@ namespace BrivaNix
         {
             uint b = vbo_vertices(gl);
             gl.BindBuffer(OpenGL.GL_ARRAY_BUFFER, b);
-            if (m_dartyRegion)
+            if (m_dirtyRegion)
             {
                 List<float> buffer = new List<float>();
                 m_vertices.ForEach(v =>
@@ -128,11 +128,11 @@ namespace BrivaNix
             }
             // The stride is one packed Vector3 (12 bytes), which matches the three floats written
             // per vertex.
-            gl.VertexPointer(3, OpenGL.GL_FLOAT, Vector3.SizeInBytes, (IntPtr)0);
+            gl.VertexPointer(3, OpenGL.GL_FLOAT, Vector3.SizeInBytes, IntPtr.Zero);
 
             b = vbo_colours(gl);
             gl.BindBuffer(OpenGL.GL_ARRAY_BUFFER, b);
-            if (m_dartyRegion)
+            if (m_dirtyRegion)
             {
                 List<float> buffer = new List<float>();
                 m_colours.ForEach(v =>
@@ -144,11 +144,11 @@ namespace BrivaNix
                 });
                 gl.BufferData(OpenGL.GL_ARRAY_BUFFER, buffer.ToArray(), OpenGL.GL_DYNAMIC_DRAW);
             }
-            gl.ColorPointer(4, OpenGL.GL_FLOAT, Vector4.SizeInBytes, (IntPtr)0);
+            gl.ColorPointer(4, OpenGL.GL_FLOAT, Vector4.SizeInBytes, IntPtr.Zero);
 
             // Cleared only after both buffers are uploaded, so a change made between the two
             // uploads is not lost on the next bind.
-            m_dartyRegion = false;
+            m_dirtyRegion = false;
         }
     }
 }

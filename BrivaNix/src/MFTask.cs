@@ -12,11 +12,11 @@ namespace BrivaNix
         /// <summary>
         /// local callback
         /// </summary>
-        private ProgressDelegate _progressedCallack;
+        private ProgressDelegate _progressCallback;
         /// <summary>
         /// local callback
         /// </summary>
-        private VerboseProgressDelegate _progressedVerboseCallback;
+        private VerboseProgressDelegate _verboseProgressCallback;
         bool m_disposed;
 
         private delegate void VerboseProgressDelegate(float value, string message);
@@ -26,10 +26,10 @@ namespace BrivaNix
 
         #region p/invoke
         [DllImport("BevelComponents.dll")]
-        private extern static void MFTask_Stop(IntPtr api_mesh);
+        private extern static void MFTask_Stop(IntPtr task);
 
         [DllImport("BevelComponents.dll")]
-        private extern static BrivaNixErrorCode MFTask_Join(IntPtr api_mesh);
+        private extern static BrivaNixErrorCode MFTask_Join(IntPtr task);
 
         [DllImport("BevelComponents.dll")]
         private extern static void MFTask_Delete(IntPtr mflowTask);
@@ -46,11 +46,11 @@ namespace BrivaNix
         {
             // Both delegates are held in fields so the GC never collects a callback that native
             // code still points at.
-            _progressedCallack = ProgressReported;
-            _progressedVerboseCallback = ProgressReported;
+            _progressCallback = ProgressReported;
+            _verboseProgressCallback = ProgressReported;
             // Only the verbose callback is registered; the plain progress delegate is kept but
             // never handed to native code.
-            MFTask_RegisterVerboseProgressCallback(_object, Marshal.GetFunctionPointerForDelegate(_progressedVerboseCallback));
+            MFTask_RegisterVerboseProgressCallback(_object, Marshal.GetFunctionPointerForDelegate(_verboseProgressCallback));
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace BrivaNix
             }
         }
 
-        public new void Dispose()
+        public void Dispose()
         {
             Dispose(true);
             GC.SuppressFinalize(this);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using BrivaNix;
 
@@ -15,17 +16,17 @@ internal sealed class ObserverBinding : SharedObject
     [DllImport("BevelComponents.dll", CharSet = CharSet.Unicode)]
     private static extern int GraphicObserver_UnregisterCallback(IntPtr observer, string id);
 
-    public delegate void ObservableCallback(BrivaNix.ObservableProperty type);
+    public delegate void ObservableCallback(ObservableProperty type);
 
     // Native code holds only the function pointer, so each delegate is kept here until its
     // registration is removed.
-    private static readonly System.Collections.Generic.Dictionary<string, ObservableCallback> s_callbacks = new System.Collections.Generic.Dictionary<string, ObservableCallback>();
+    private static readonly Dictionary<string, ObservableCallback> s_callbacks = new Dictionary<string, ObservableCallback>();
 
     /// <summary>
     /// The Guid becomes the identifier string, so passing the same Guid to Unsubscribe reaches the
     /// same registration.
     /// </summary>
-    public void Subscribe(System.Guid id, ObservableCallback callback)
+    public void Subscribe(Guid id, ObservableCallback callback)
     {
         // The delegate is passed to native code as a function pointer.
         lock (s_callbacks) s_callbacks[id.ToString()] = callback;
@@ -33,7 +34,7 @@ internal sealed class ObserverBinding : SharedObject
             Marshal.GetFunctionPointerForDelegate(callback));
     }
 
-    public void Unsubscribe(System.Guid id)
+    public void Unsubscribe(Guid id)
     {
         GraphicObserver_UnregisterCallback(this._object, id.ToString());
         lock (s_callbacks) s_callbacks.Remove(id.ToString());

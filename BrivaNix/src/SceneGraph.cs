@@ -46,7 +46,7 @@ namespace BrivaNix
 
         // Only the native wrapper can create SceneGraph instances,
         // so the constructor is internal, not public
-        internal SceneGraph(IntPtr a) { _object = a; XYZCross = new XYZCross(); }
+        internal SceneGraph(IntPtr handle) { _object = handle; XYZCross = new XYZCross(); }
 
         // This is the API to set the current SceneGraph instance in use.
         // The native code uses this to keep the C# wrapper instance in sync
@@ -228,8 +228,8 @@ namespace BrivaNix
             }
         }
 
-        // SharedBuffer module is used to return a list of mesh meshPointers. This is initialized with an array of mesh
-        // meshPointers and passed to the SceneGraph_GetMeshes method, which fills it.
+        // SharedBuffer module is used to return a list of mesh pointers. This is initialized with an array of mesh
+        // pointers and passed to the SceneGraph_GetMeshes method, which fills it.
         [DllImport(DllName, EntryPoint = "SceneGraph_GetMeshes")]
         static extern void SceneGraph_GetMeshes(IntPtr dataHandle, IntPtr meshHandles);
         [DllImport(DllName, EntryPoint = "SceneGraph_MeshCount")]

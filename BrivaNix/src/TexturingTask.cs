@@ -16,18 +16,18 @@ namespace BrivaNix
     public class TexturingTask : IMFTask
     {
         private IEnumerable<PointCloud> pointClouds;
-        private Mesh ms;
-        private TextureBlender tb;
+        private Mesh mesh;
+        private TextureBlender textureBlender;
         private bool stopped;
 
         public TexturingTask()
         {
             MFTaskManager.RegisterCurrentTask(this);
-            tb = new TextureBlender();
+            textureBlender = new TextureBlender();
         }
         public void SetData(Mesh mesh, IEnumerable<PointCloud> pointClouds )
         {
-            ms = mesh;
+            this.mesh = mesh;
             this.pointClouds = pointClouds;
         }
 
@@ -40,12 +40,12 @@ namespace BrivaNix
             stopped = true;
             try
             {
-                return DoTexture(ms, pointClouds);
+                return DoTexture(mesh, pointClouds);
             }
             finally
             {
-                // Unregistered even when DoTexture throws, since Stop no longer does it.
-                tb = null;
+                // Unregistered even when DoTexture throws.
+                textureBlender = null;
                 MFTaskManager.UnregisterTask(this);
             }
         }
@@ -55,7 +55,7 @@ namespace BrivaNix
         {
             // Cancels any blend in progress; the null check covers Stop arriving after Join has
             // released the blender.
-            tb?.CancelTexturing();
+            textureBlender?.CancelTexturing();
             if (!stopped)
                 MFTaskManager.UnregisterTask(this);
         }
@@ -70,7 +70,7 @@ namespace BrivaNix
         {
             // Cancellation is checked before each costly stage, so a Stop lands between images or
             // before or after blending, not inside them.
-            if(tb.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
+            if(textureBlender.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
 
             string projectPath = ProjectManager.Instance.TempFolderPath;
             if (!Directory.Exists(projectPath)) return BrivaNixErrorCode.MFTask_TexturingFailed;
@@ -124,7 +124,7 @@ namespace BrivaNix
             var data = new TextureData[rgbCount];
             for (var i = 0; i < rgbCount; i++)
             {
-                if(tb.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
+                if(textureBlender.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
 
                 // Raw image bytes are copied straight into a 24-bit bitmap, so Image must be laid
                 // out to match its stride, or the copy overruns or skews.
@@ -166,14 +166,14 @@ namespace BrivaNix
                 };
             }
 
-            if(tb.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
+            if(textureBlender.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
 
             FinishedObj bTexture;
             try
             {
                 // 1280 by 960 is passed to the blender as a fixed size, whatever the size of each
                 // image.
-                bTexture = tb.Blend(1280, 960, vertices, faces, data, tempPath);
+                bTexture = textureBlender.Blend(1280, 960, vertices, faces, data, tempPath);
             }
             catch (Exception e)
             {
@@ -192,7 +192,7 @@ namespace BrivaNix
                 return BrivaNixErrorCode.MFTask_TaskCancelled;
             }
 
-            if(tb.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
+            if(textureBlender.IsCancelled()) return BrivaNixErrorCode.MFTask_TaskCancelled;
 
             // Six floats per face (three UV pairs) are written, but the array is sized from the UV
             // count, so it only fits when uvs.Length is at least three times the face count.
@@ -210,7 +210,7 @@ namespace BrivaNix
 
             mesh.UpdateUVs(UVarray);
 
-            var textureBitmap = new System.Drawing.Bitmap(bTexture.textureWidth, bTexture.textureHeight, PixelFormat.Format24bppRgb);
+            var textureBitmap = new Bitmap(bTexture.textureWidth, bTexture.textureHeight, PixelFormat.Format24bppRgb);
             var bConvert = textureBitmap.LockBits(new Rectangle(0, 0, textureBitmap.Width, textureBitmap.Height), ImageLockMode.WriteOnly, textureBitmap.PixelFormat);
             System.Runtime.InteropServices.Marshal.Copy(bTexture.textureData, 0, bConvert.Scan0,
                 bTexture.textureData.Length);

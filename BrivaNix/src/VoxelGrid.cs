@@ -139,7 +139,7 @@ namespace BrivaNix
             }
             else
             {
-                verticalResolution = y / (float)verticalBlocks;
+                verticalResolution = y / verticalBlocks;
             }
             if (depthBlocks == 1)
             {
@@ -147,7 +147,7 @@ namespace BrivaNix
             }
             else
             {
-                depthResolution = z / (float)depthBlocks;
+                depthResolution = z / depthBlocks;
             }
 
             Blocks = new VoxelBlock[horizontalBlocks][][];
