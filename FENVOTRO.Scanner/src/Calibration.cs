@@ -142,9 +142,9 @@ namespace FENVOTRO.Scanner
 					IsNaNOrZero(Laser2Origin) ||
 					IsNaNOrZero(Laser2Normal) ||
 					IsNaNOrZero(LeadScrewNormal) ||                    
-					IsNaNOrZero(Intrinsics) ||
+					HasNaN(Intrinsics) ||
                     IsZero(Intrinsics) ||
-					IsNaNOrZero(Distortion))
+					HasNaN(Distortion))
 					return false;
 
 				return true;
@@ -157,7 +157,7 @@ namespace FENVOTRO.Scanner
 
 			return false;
 		}
-		static bool IsNaNOrZero(CvMat value)
+		static bool HasNaN(CvMat value)
 		{
 			for (int y = 0; y< value.Rows; y++)
 				for (int x = 0; x < value.Cols; x++)
@@ -198,7 +198,7 @@ namespace FENVOTRO.Scanner
 
 			// Subtracting BedOrigin before the rotations makes both rotations pivot about the bed
 			// origin rather than the world origin.
-			cameraOriginRelativeToBed -= this.BedOrigin;
+			cameraOriginRelativeToBed -= BedOrigin;
 			
 			//Compensate for bed rotation
 			Matrix3 bedRotationMatrix = Matrix3.CreateFromAxisAngle(BedNormal, (float)bedRotation.Radians);
@@ -218,7 +218,7 @@ namespace FENVOTRO.Scanner
 			cameraUpRelativeToBed = Vector3.Transform(cameraUpRelativeToBed, bedNormalizeRotation);
 
 			return new ImageWithCameraInfo(pixels, width, height, cameraOriginRelativeToBed, cameraNormalRelativeToBed, cameraUpRelativeToBed,
-										   this.Fx, this.Fy, this.Cx, this.Cy, this.K1, this.K2, this.P1, this.P2, this.K3, this.K4, this.K5, this.K6);
+										   Fx, Fy, Cx, Cy, K1, K2, P1, P2, K3, K4, K5, K6);
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using DirectShowLib;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -38,14 +37,14 @@ namespace FENVOTRO.Scanner
         #region directshow members
         object _videoInputObject = null;
         IGraphBuilder _graphBuilder = null;
-        IPin _pinStillImage;
+        IPin _capturePin;
         ISampleGrabber _sampleGrabber = null;
         static object _globalSetupLock = new object();
         #endregion
 
         int _width;
         int _height;
-        int _bufferSize;
+        int _stride;
         int _pixelBits;
         int _currentExposure;
         int _latency;
@@ -111,10 +110,10 @@ namespace FENVOTRO.Scanner
                     }
                 }
 
-                if (_pinStillImage != null)
+                if (_capturePin != null)
                 {
-                    Marshal.FinalReleaseComObject(_pinStillImage);
-                    _pinStillImage = null;
+                    Marshal.FinalReleaseComObject(_capturePin);
+                    _capturePin = null;
                 }
 
                 if (_sampleGrabber != null)
@@ -136,7 +135,7 @@ namespace FENVOTRO.Scanner
                     // The final release runs on a worker task and is waited on for at most one
                     // second. A release that hangs only logs an error instead of blocking cleanup,
                     // and the field is cleared either way.
-                    Task<int> releaseTask = Task.Run<int>(() => FinalReleaseDShow());
+                    Task<int> releaseTask = Task.Run(() => FinalReleaseDShow());
                     if (!releaseTask.Wait(1000))
                     {
                         Logger.LogAndReport("released frozen", LogLevel.Error);
@@ -215,7 +214,7 @@ namespace FENVOTRO.Scanner
                 _videoInputDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
                 List<int> foundCameras = new List<int>();
                 //get all indexes of foundcameras with right path
-                for (int index = 0; index < Enumerable.Count<DsDevice>(_videoInputDevices); index++)
+                for (int index = 0; index < _videoInputDevices.Length; index++)
                 {
                     if (_videoInputDevices[index].DevicePath.Contains("5ac8&pid_3003"))
                     {
@@ -253,26 +252,26 @@ namespace FENVOTRO.Scanner
                         }
 
                         // find camera object
-                        GetVideoInputEquipment(foundCameras[0]);
+                        GetVideoInputDevice(foundCameras[0]);
                         _capabilities = GetCapabilities();
 
                         // get default pixel format
-                        for (int episode = 0; episode < _capabilities.Count; episode++)
+                        for (int capIndex = 0; capIndex < _capabilities.Count; capIndex++)
                         {
                             // The mode is chosen only with the Logitech driver and only at exactly
                             // 1280x960 at 30 fps. If no capability matches, the loop ends without
                             // configuring anything and no error is raised.
-                            if (driver == CameraDriver.Logitech && _capabilities[episode].Width == 1280 && _capabilities[episode].Height == 960 && _capabilities[episode].AvgFrameRate() == 30)
+                            if (driver == CameraDriver.Logitech && _capabilities[capIndex].Width == 1280 && _capabilities[capIndex].Height == 960 && _capabilities[capIndex].AvgFrameRate() == 30)
                             {
                                 _width = 1280;
                                 _height = 960;
                                 // Stride for 24-bit pixels is 1280 * 3 = 3840 bytes per row, so
                                 // one frame is 3840 * 960 = 3,686,400 bytes.
-                                _bufferSize = _width * 3;
+                                _stride = _width * 3;
 
                                 // The format is set first so the ranges read next, and the
                                 // defaults applied after them, belong to the selected mode.
-                                SetCapabilities(episode);
+                                SetCapabilities(capIndex);
                                 SetupGraph();
                                 SetupWithCurrentCapabilities();
                                 ApplyDefaultsToSettingsIfSupportedAndNotNone();
@@ -291,7 +290,7 @@ namespace FENVOTRO.Scanner
                 }            
             }
         }
-        void GetVideoInputEquipment(int index = 0)
+        void GetVideoInputDevice(int index = 0)
         {
             if (!ArrayHelpers.HasElements(_videoInputDevices))
             {
@@ -318,9 +317,9 @@ namespace FENVOTRO.Scanner
 
             List<Capability> result = new List<Capability>();
 
-            // The capture pin found here is kept in _pinStillImage and reused by SetCapabilities.
-            _pinStillImage = DsFindPin.ByCategory((IBaseFilter)_videoInputObject, PinCategory.Capture, 0);
-            IAMStreamConfig stream = (IAMStreamConfig)_pinStillImage;
+            // The capture pin found here is kept in _capturePin and reused by SetCapabilities.
+            _capturePin = DsFindPin.ByCategory((IBaseFilter)_videoInputObject, PinCategory.Capture, 0);
+            IAMStreamConfig stream = (IAMStreamConfig)_capturePin;
 
             int iCount;
             int iSize = 0;
@@ -328,13 +327,13 @@ namespace FENVOTRO.Scanner
             // size is reused for every format.
             stream.GetNumberOfCapabilities(out iCount, out iSize);
 
-            IntPtr TaskMemPointer = Marshal.AllocCoTaskMem(iSize);
+            IntPtr capsBuffer = Marshal.AllocCoTaskMem(iSize);
             for (int iFormat = 0; iFormat < iCount; iFormat++)
             {
                 stream.GetStreamCaps(
                     iFormat,
                     out AMMediaType mediaType,
-                    TaskMemPointer);
+                    capsBuffer);
 
                 VideoInfoHeader videoInfoHeader = new VideoInfoHeader();
                 Marshal.PtrToStructure(mediaType.formatPtr, videoInfoHeader);
@@ -351,30 +350,30 @@ namespace FENVOTRO.Scanner
                 // as the index to pass to SetCapabilities.
                 Marshal.FreeCoTaskMem(mediaType.formatPtr);
             }
-            Marshal.FreeCoTaskMem(TaskMemPointer);
+            Marshal.FreeCoTaskMem(capsBuffer);
             return result;
         }
         void SetCapabilities(int index)
         {
             if (_videoInputObject == null)
                 return;
-            if (_pinStillImage == null)
-                _pinStillImage = DsFindPin.ByCategory((IBaseFilter)_videoInputObject, PinCategory.Capture, 0);
+            if (_capturePin == null)
+                _capturePin = DsFindPin.ByCategory((IBaseFilter)_videoInputObject, PinCategory.Capture, 0);
 
-            IAMStreamConfig stream = (IAMStreamConfig)_pinStillImage;
+            IAMStreamConfig stream = (IAMStreamConfig)_capturePin;
 
             stream.GetNumberOfCapabilities(out int formatCount, out int capSize);
 
-            IntPtr TaskMemPointer = Marshal.AllocCoTaskMem(capSize);
+            IntPtr capsBuffer = Marshal.AllocCoTaskMem(capSize);
 
             stream.GetStreamCaps(
                 index,
                 out AMMediaType mediaType,
-                TaskMemPointer);
+                capsBuffer);
             // The buffer is freed before the HRESULT is checked, so it is released even when
             // SetFormat fails.
             int result = stream.SetFormat(mediaType);
-            Marshal.FreeCoTaskMem(TaskMemPointer);
+            Marshal.FreeCoTaskMem(capsBuffer);
             // The media type is freed before the check as well.
             DsUtils.FreeAMMediaType(mediaType);
             DsError.ThrowExceptionForHR(result);
@@ -404,8 +403,7 @@ namespace FENVOTRO.Scanner
             // while the caller waits for the result.
             var handler = new CurrentExposureCallback(DoExposureCurrent);
             IAsyncResult result = handler.BeginInvoke(null, null);
-            var res = handler.EndInvoke(result);
-            return res;
+            return handler.EndInvoke(result);
         }
         delegate ExposureCurrent CurrentExposureCallback();
         public ExposureCurrent DoExposureCurrent()
@@ -574,8 +572,7 @@ namespace FENVOTRO.Scanner
 
             DsError.ThrowExceptionForHR(e);
 
-            OABool isvisible = OABool.True;
-            e = window.put_Visible(isvisible);
+            e = window.put_Visible(OABool.True);
 
             DsError.ThrowExceptionForHR(e);
         }
@@ -607,7 +604,7 @@ namespace FENVOTRO.Scanner
             {
                 // Exposure -5 is about 32 ms, the shortest settle class in WaitForImage. Because
                 // this bypasses SetExposure, no latency is recorded.
-                this.DoSetExposure(-5);
+                DoSetExposure(-5);
             }
 
             if (_brightnessRange.Supported)
@@ -688,12 +685,11 @@ namespace FENVOTRO.Scanner
         #endregion
 
         #region Settings Async - not more than one instance at a time (with lock)
-        SettingRange GetSetting(VideoProcAmpProperty value)
+        SettingRange GetSetting(VideoProcAmpProperty property)
         {
             var handler = new ReadVideoProcAmpRangeCallback(DoGetSetting);
-            IAsyncResult ar = handler.BeginInvoke(value, null, null);
-            SettingRange damn = handler.EndInvoke(ar);
-            return damn;
+            IAsyncResult ar = handler.BeginInvoke(property, null, null);
+            return handler.EndInvoke(ar);
         }
         delegate SettingRange ReadVideoProcAmpRangeCallback(VideoProcAmpProperty v);
         /// <summary>
@@ -828,9 +824,9 @@ namespace FENVOTRO.Scanner
             // The lock holds off BufferCB's swap, so all rows come from one frame.
             lock (_getframeLock)
             {
-                for (int iter = 0; iter < BufferSize; iter += _bufferSize)
+                for (int iter = 0; iter < BufferSize; iter += _stride)
                 {
-                    Marshal.Copy(IntPtr.Add(_bmpSwapFront, BufferSize - iter - _bufferSize), buffer, iter, _bufferSize);
+                    Marshal.Copy(IntPtr.Add(_bmpSwapFront, BufferSize - iter - _stride), buffer, iter, _stride);
                 }
             }
         }
@@ -842,7 +838,7 @@ namespace FENVOTRO.Scanner
         {
             // The array is sized stride * height, which matches the bitmap rows only when the
             // stride equals width * 3.
-            byte[] rawBmp = new byte[_bufferSize * _height];
+            byte[] rawBmp = new byte[_stride * _height];
 
             await PullRawPixelsWithDelay(rawBmp, millisecondsDelay, ctok);
 
@@ -896,7 +892,7 @@ namespace FENVOTRO.Scanner
             DsError.ThrowExceptionForHR(_graphBuilder.AddFilter((IBaseFilter)_videoInputObject, "Video Capture"));
             DsError.ThrowExceptionForHR(_graphBuilder.AddFilter(grabberFilter, "Sample Grabber"));
             SetMediaTypes();
-            DsError.ThrowExceptionForHR(_graphBuilder.Connect(_pinStillImage, DsFindPin.ByDirection(grabberFilter, PinDirection.Input, 0)));
+            DsError.ThrowExceptionForHR(_graphBuilder.Connect(_capturePin, DsFindPin.ByDirection(grabberFilter, PinDirection.Input, 0)));
             InitializeBitmapStuff();
             DsError.ThrowExceptionForHR(((IMediaControl)_graphBuilder).Run());
         }
@@ -925,12 +921,12 @@ namespace FENVOTRO.Scanner
 
                 _width = infoHeader.BmiHeader.Width;
                 _height = infoHeader.BmiHeader.Height;
-                _bufferSize = (_width * _pixelBits + lByte & ~lByte) / 8;
+                _stride = (_width * _pixelBits + lByte & ~lByte) / 8;
 
                 // Two frame-sized blocks are allocated: the callback writes the back one and
                 // readers use the front one.
-                _bmpSwapFront = Marshal.AllocHGlobal(_bufferSize * _height);
-                _bmpSwapBack = Marshal.AllocHGlobal(_bufferSize * _height);
+                _bmpSwapFront = Marshal.AllocHGlobal(_stride * _height);
+                _bmpSwapBack = Marshal.AllocHGlobal(_stride * _height);
 
             }
             catch (Exception e)
@@ -956,7 +952,7 @@ namespace FENVOTRO.Scanner
         {
             // This reads exactly height * stride bytes from ptr, so the memory behind ptr must be
             // at least that large.
-            byte[] buffer = new byte[_height * _bufferSize];
+            byte[] buffer = new byte[_height * _stride];
             byte* p = (byte*)ptr.ToPointer();
             using (UnmanagedMemoryStream stream = new UnmanagedMemoryStream(p, buffer.Length))
             {
@@ -1043,7 +1039,7 @@ namespace FENVOTRO.Scanner
         /// <summary>
         /// Bytes per image row.
         /// </summary>
-        public int Stride { get => _bufferSize; }
+        public int Stride { get => _stride; }
         /// <summary>
         /// Height is always 960.
         /// </summary>
@@ -1055,7 +1051,7 @@ namespace FENVOTRO.Scanner
         /// <summary>
         /// Size of the raw Image Buffer in bytes. Stride * Height.
         /// </summary>
-        public int BufferSize { get => _bufferSize * _height; }
+        public int BufferSize { get => _stride * _height; }
         /// <summary>
         /// current exposure in log2(milliseconds)
         /// </summary>

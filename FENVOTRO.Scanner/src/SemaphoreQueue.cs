@@ -31,9 +31,7 @@ namespace FENVOTRO.Scanner
 		{
 			get
 			{
-				int getResult;
-				getResult = _Sema.CurrentCount;
-				return getResult;
+				return _Sema.CurrentCount;
 			}
 		}
 

@@ -48,7 +48,7 @@ namespace FENVOTRO.Scanner
 		public VideoProcAmpFlags? VideoProcAmpFlag { get; set; }
 
 		/// <summary>
-		/// Gets or sets a value indicating whether this <see cref="T:FENVOTRO.Scanner.SettingRange"/> is supported.
+		/// Gets or sets a value indicating whether this <see cref="SettingRange"/> is supported.
 		/// </summary>
 		/// <value><c>true</c> if supported; otherwise, <c>false</c>.</value>
 		public bool Supported { get; set; }
