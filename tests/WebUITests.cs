@@ -67,7 +67,8 @@ namespace Tests
             }
             Assert.Equal(1, creation.State);
             Assert.Equal("127.0.0.1", creation.Href.Host);
-            // The page then asks its string table for the dialog's text, which the table answers.
+            // The page then asks its string table for the dialog's text, which the empty table answers
+            // with null.
             Assert.Null(ResourceStrings.GetText040());
 
             // A new upload is pending again until it is published.

@@ -7,7 +7,7 @@ using System.Windows;
 namespace App.Resources
 {
     /// <summary>
-    /// The page's members that ExportAndOpenWebUIAsync uses, and its buttons.
+    /// The page's upload state, its buttons and progress bar, and the mesh's OBJ export for the web UI.
     /// </summary>
     public sealed partial class ProjectPreviewer
     {
