@@ -29,7 +29,6 @@ namespace FENVOTRO.Scanner
 		/// <returns>An enumeration describing what driver will be used.</returns>
 		public static CameraDriver Driver()
 		{
-			ManagementObject device = null;
 			// Stays Unknown when no device matches, including when the query returns nothing.
 			CameraDriver driver = CameraDriver.Unknown;
 			// The searcher, its results and each device are disposed however the search ends.
@@ -37,9 +36,8 @@ namespace FENVOTRO.Scanner
 			using ManagementObjectCollection devices = searcher.Get();
 			foreach (ManagementObject item in devices)
 			{
-				using ManagementObject current = item;
+				using ManagementObject device = item;
 				// Devices without a class GUID are skipped before any other property is read.
-				device = item;
 				if (device[EmbeddedResources.GetString(-1531160306)] == null)
 				{
 					continue;
